@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class Cloud : ScrollingSprite
+{
+    public SpriteRenderer spriteRenderer;
+    /// <summary>
+    /// Tints each cloud to the fog colour at its position after the camera has moved.
+    /// </summary>
+    protected override void postCameraUpdate()
+    {
+        base.postCameraUpdate();
+
+        Color c = Environment.Instance.GetFogColour(transform.position);
+        spriteRenderer.color = c;
+    }
+}
