@@ -14,6 +14,10 @@ public class AchievementManager : MonoBehaviour
 
 	private void Start()
 	{
+		Social.localUser.Authenticate(delegate(bool success)
+		{
+			this.initialized = success;
+		});
 	}
 
 	private void OnApplicationQuit()
@@ -22,10 +26,14 @@ public class AchievementManager : MonoBehaviour
 
 	public void UnlockAchievement(AchievementManager.AchievementID id)
 	{
+		this.SetAchievementProgress(id, 100);
 	}
 
 	public void SetAchievementProgress(AchievementManager.AchievementID id, int value)
 	{
+		// Progress is a percentage; 100 unlocks the achievement.
+		if (this.initialized)
+			Social.ReportProgress(id.ToString(), (double) value, null);
 	}
 
 	public static AchievementManager Instance;

@@ -434,10 +434,7 @@ public class Wind {
     public Vector2 sample(Vector3 pos) {
         return sampleUnscaled(pos) * intensity;
     }
-    /// <summary>
-    /// The overrideGust argument is not passed on to sampleUnscaled here.
-    /// </summary>
     public Vector2 sample(Vector3 pos, float intensity, bool overrideGust = false) {
-        return sampleUnscaled(pos) * intensity;
+        return sampleUnscaled(pos, overrideGust) * intensity;
     }
 }

@@ -238,7 +238,7 @@ public class HexFallsCamera : MonoBehaviour {
 
             yOffset = 0f;
 
-            if (LevelManager.Instance.tutorialState == LevelManager.TutorialState.None)
+            if (LevelManager.Instance.tutorialState == LevelManager.TutorialState.Waiting)
             {
                 LevelManager.Instance.tutorialState = LevelManager.TutorialState.Showing;
             }

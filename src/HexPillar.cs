@@ -27,6 +27,7 @@ public class HexPillar : MonoBehaviour
 
 	public Material waterMaterial;
 	public Material waterPoolMaterial;
+	public static float pillarHeight = .375f;
 	const float minWaterHeight = .0075f;
 	const float waterfallDisplacement = 3;
 	const float baseWaterRipple = .08f;

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using BlueprintEditor;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 

@@ -41,8 +41,8 @@ public class StorageManager : MonoBehaviour {
         }
 
         // Cloud handlers are added on every Load, so repeated calls subscribe more than once.
-        Cloud.onCloudChange += OnCloudChange;
-        Cloud.Initialize();
+        EPPZ.Cloud.Cloud.onCloudChange += OnCloudChange;
+        EPPZ.Cloud.Cloud.Initialize();
     }
 
     public void Save() {
@@ -83,12 +83,12 @@ public class StorageManager : MonoBehaviour {
         saveData[key] = value;
 	}
 
-    private Cloud.Should OnCloudChange(string[] changedKeys, ChangeReason changeReason) {
+    private EPPZ.Cloud.Cloud.Should OnCloudChange(string[] changedKeys, ChangeReason changeReason) {
         
         foreach (var key in changedKeys) {
  
             int localValue = GetInt(key);
-            int remoteValue = Cloud.IntForKey(key);
+            int remoteValue = EPPZ.Cloud.Cloud.IntForKey(key);
 
             // Cloud -1 is treated as absent, meaning 0.
             if(remoteValue == -1) {
@@ -127,6 +127,6 @@ public class StorageManager : MonoBehaviour {
             }
 
 		}
-        return Cloud.Should.Load;
+        return EPPZ.Cloud.Cloud.Should.Load;
     }
 }

@@ -153,8 +153,7 @@ public class Tile
         {
             waterfallBuffers[axis][i] += flow;
         }
-        // Sets hasWaterFlow, not hasWaterfallFlow as AddWaterfallFlow does.
-        hasWaterFlow = true;
+        hasWaterfallFlow = true;
         hasWaterfall[axis] = true;
     }
 

@@ -42,8 +42,8 @@ public class WaterSound : MonoBehaviour
         // Constant flow is capped at the high peak so its layer never fades out above it.
         constantFlow = Mathf.Min(highFlowPeak, constantFlow);
 
-        bool atMainMenu = LevelManager.Instance.currentLevel.State == Level.LevelState.Home && !LevelManager.Instance.editorMode;
-        if (LevelManager.Instance.currentLevel.data.weather != Level.Weather.Clear)
+        bool atMainMenu = Title.Instance.show && !LevelManager.Instance.editorMode;
+        if (LevelManager.Instance.currentLevel.data.weather != LevelData.Weather.Clear)
         {
             // In bad weather the main-menu minimum flow only applies once rain reaches half
             // strength.
