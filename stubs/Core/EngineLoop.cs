@@ -216,6 +216,7 @@ namespace UnityEngine
                 }
             }
 
+            EPPZ.Cloud.Cloud.DeliverChanges();
             Animator.StepAll(Time.deltaTime);
             Send(LiveBehaviours(), "LateUpdate");
             ParticleSystem.StepAll(Time.deltaTime);
@@ -254,6 +255,7 @@ namespace UnityEngine
                 if (go.transform.parent == null) DestroyNow(go);
             }
             pendingDestroys.Clear();
+            EPPZ.Cloud.Cloud.Reset();
             fixedAccumulator = 0;
             Time.frameCount = 0;
             Time.time = Time.unscaledTime = Time.fixedTime = 0;

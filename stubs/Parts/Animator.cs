@@ -40,7 +40,6 @@ namespace UnityEngine
         RuntimeAnimatorController m_BuiltFor;
         LayerState[] m_Layers;
         readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        readonly Dictionary<string, int> m_Ints = new Dictionary<string, int>();
         readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
 
         public float speed = 1f;
@@ -67,7 +66,6 @@ namespace UnityEngine
         {
             m_BuiltFor = m_Controller;
             m_Floats.Clear();
-            m_Ints.Clear();
             m_Bools.Clear();
             if (m_Controller == null)
             {
@@ -83,9 +81,6 @@ namespace UnityEngine
                 {
                     case AnimatorControllerParameterType.Float:
                         m_Floats[parameter.name] = parameter.defaultFloat;
-                        break;
-                    case AnimatorControllerParameterType.Int:
-                        m_Ints[parameter.name] = parameter.defaultInt;
                         break;
                     default:
                         m_Bools[parameter.name] = parameter.defaultBool;
@@ -161,36 +156,10 @@ namespace UnityEngine
                 m_Bools[name] = true;
         }
 
-        public void ResetTrigger(string name)
-        {
-            if (Ready())
-                m_Bools[name] = false;
-        }
-
         public void SetFloat(string name, float value)
         {
             if (Ready())
                 m_Floats[name] = value;
-        }
-
-        public float GetFloat(string name)
-        {
-            Ready();
-            float value;
-            return m_Floats.TryGetValue(name, out value) ? value : 0f;
-        }
-
-        public void SetInteger(string name, int value)
-        {
-            if (Ready())
-                m_Ints[name] = value;
-        }
-
-        public int GetInteger(string name)
-        {
-            Ready();
-            int value;
-            return m_Ints.TryGetValue(name, out value) ? value : 0;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -301,9 +270,7 @@ namespace UnityEngine
             {
                 bool flag;
                 float floatValue;
-                int intValue;
-                float value = m_Floats.TryGetValue(condition.parameter, out floatValue) ? floatValue
-                    : m_Ints.TryGetValue(condition.parameter, out intValue) ? intValue : 0f;
+                m_Floats.TryGetValue(condition.parameter, out floatValue);
                 m_Bools.TryGetValue(condition.parameter, out flag);
                 switch (condition.mode)
                 {
@@ -314,16 +281,10 @@ namespace UnityEngine
                         if (flag) return false;
                         break;
                     case AnimatorConditionMode.Greater:
-                        if (!(value > condition.threshold)) return false;
+                        if (!(floatValue > condition.threshold)) return false;
                         break;
                     case AnimatorConditionMode.Less:
-                        if (!(value < condition.threshold)) return false;
-                        break;
-                    case AnimatorConditionMode.Equals:
-                        if (value != condition.threshold) return false;
-                        break;
-                    case AnimatorConditionMode.NotEqual:
-                        if (value == condition.threshold) return false;
+                        if (!(floatValue < condition.threshold)) return false;
                         break;
                 }
             }

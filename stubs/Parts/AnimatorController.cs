@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum AnimatorControllerParameterType
     {
         Float = 1,
-        Int = 3,
         Bool = 4,
         Trigger = 9
     }
@@ -18,9 +17,7 @@ namespace UnityEngine
         If = 1,
         IfNot = 2,
         Greater = 3,
-        Less = 4,
-        Equals = 6,
-        NotEqual = 7
+        Less = 4
     }
 
     public class AnimatorControllerParameter
@@ -28,7 +25,6 @@ namespace UnityEngine
         public string name;
         public AnimatorControllerParameterType type;
         public float defaultFloat;
-        public int defaultInt;
         public bool defaultBool;
     }
 

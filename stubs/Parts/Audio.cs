@@ -25,9 +25,6 @@ namespace UnityEngine
             return new AudioClip { name = name, m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
         }
 
-        public int samples { get { return m_Samples; } }
-        public int channels { get { return m_Channels; } }
-        public int frequency { get { return m_Frequency; } }
         public float length { get { return (float)m_Samples / m_Frequency; } }
     }
 

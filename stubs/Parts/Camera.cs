@@ -40,7 +40,7 @@ namespace UnityEngine
         }
 
         /// <summary>Enabled cameras on active GameObjects, in the order they were made.</summary>
-        public static Camera[] allCameras
+        static Camera[] allCameras
         {
             get
             {
@@ -124,11 +124,6 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             return ViewportToScreenPoint(WorldToViewportPoint(position));
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
 
         public Vector3 ScreenToViewportPoint(Vector3 position)

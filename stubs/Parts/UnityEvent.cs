@@ -26,11 +26,6 @@ namespace UnityEngine.Events
             m_Calls.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            m_Calls.Remove(call);
-        }
-
         /// <summary>Removes the runtime listeners; persistent ones stay, as in the engine.</summary>
         public void RemoveAllListeners()
         {

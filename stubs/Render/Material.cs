@@ -8,9 +8,16 @@ namespace UnityEngine
         private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         private readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
         private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+        private readonly Dictionary<string, Vector4[]> vectorArrays = new Dictionary<string, Vector4[]>();
+        private readonly Dictionary<string, Matrix4x4[]> matrixArrays = new Dictionary<string, Matrix4x4[]>();
         private readonly HashSet<string> keywords = new HashSet<string>();
 
         public Shader shader;
+
+        /// <summary>
+        /// The renderer this material was copied for by its .material, if any.
+        /// </summary>
+        internal Object owner;
 
         public Material(Shader shader)
         {
@@ -25,6 +32,8 @@ namespace UnityEngine
             floats = new Dictionary<string, float>(source.floats);
             vectors = new Dictionary<string, Vector4>(source.vectors);
             textures = new Dictionary<string, Texture>(source.textures);
+            vectorArrays = new Dictionary<string, Vector4[]>(source.vectorArrays);
+            matrixArrays = new Dictionary<string, Matrix4x4[]>(source.matrixArrays);
             keywords = new HashSet<string>(source.keywords);
         }
 
@@ -58,6 +67,22 @@ namespace UnityEngine
         {
             Texture value;
             return textures.TryGetValue(name, out value) ? value : null;
+        }
+
+        public void SetVectorArray(string name, Vector4[] values) { vectorArrays[name] = (Vector4[])values.Clone(); }
+
+        public Vector4[] GetVectorArray(string name)
+        {
+            Vector4[] values;
+            return vectorArrays.TryGetValue(name, out values) ? (Vector4[])values.Clone() : null;
+        }
+
+        public void SetMatrixArray(string name, Matrix4x4[] values) { matrixArrays[name] = (Matrix4x4[])values.Clone(); }
+
+        public Matrix4x4[] GetMatrixArray(string name)
+        {
+            Matrix4x4[] values;
+            return matrixArrays.TryGetValue(name, out values) ? (Matrix4x4[])values.Clone() : null;
         }
 
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }

@@ -13,6 +13,11 @@ namespace UnityEngine
         private int[] m_Triangles = new int[0];
         private Bounds m_Bounds;
 
+        /// <summary>
+        /// The mesh filter this mesh is the own mesh of (copied by, or set through, its .mesh), if any.
+        /// </summary>
+        internal Object owner;
+
         public Mesh()
         {
             name = "";

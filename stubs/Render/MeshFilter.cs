@@ -5,7 +5,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         [SerializeField] private Mesh m_Mesh;
-        private Mesh m_Instance;
 
         public Mesh sharedMesh
         {
@@ -17,17 +16,21 @@ namespace UnityEngine
         {
             get
             {
-                if (m_Mesh != null && !ReferenceEquals(m_Mesh, m_Instance))
+                if (m_Mesh != null && !ReferenceEquals(m_Mesh.owner, this))
                 {
-                    m_Instance = m_Mesh.Copy();
-                    m_Mesh = m_Instance;
+                    Mesh copy = m_Mesh.Copy();
+                    copy.owner = this;
+                    m_Mesh = copy;
                 }
                 return m_Mesh;
             }
             set
             {
                 m_Mesh = value;
-                m_Instance = value;
+                if (value != null)
+                {
+                    value.owner = this;
+                }
             }
         }
     }

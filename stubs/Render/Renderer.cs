@@ -6,7 +6,6 @@ namespace UnityEngine
     {
         [SerializeField] private bool m_Enabled = true;
         [SerializeField] private Material m_Material;
-        private Material m_Instance;
 
         public bool enabled
         {
@@ -20,15 +19,21 @@ namespace UnityEngine
             set { m_Material = value; }
         }
 
+        public Matrix4x4 localToWorldMatrix
+        {
+            get { return transform.localToWorldMatrix; }
+        }
+
         public Material material
         {
             get
             {
-                if (m_Material != null && !ReferenceEquals(m_Material, m_Instance))
+                if (m_Material != null && !ReferenceEquals(m_Material.owner, this))
                 {
-                    m_Instance = new Material(m_Material);
-                    m_Instance.name = m_Material.name + " (Instance)";
-                    m_Material = m_Instance;
+                    Material copy = new Material(m_Material);
+                    copy.name = m_Material.name + " (Instance)";
+                    copy.owner = this;
+                    m_Material = copy;
                 }
                 return m_Material;
             }

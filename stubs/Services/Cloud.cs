@@ -94,6 +94,16 @@ namespace EPPZ.Cloud
             }
         }
 
+        /// <summary>
+        /// Forgets the handlers and pending changes, for a host that builds a new scene.
+        /// </summary>
+        internal static void Reset()
+        {
+            onCloudChange = null;
+            queued.Clear();
+            due.Clear();
+        }
+
         private static void Queue(string[] keys, ChangeReason reason)
         {
             queued.Add(new Change { keys = keys, reason = reason });
