@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
 
@@ -58,6 +59,7 @@ public partial class SceneBuilder
     public static SceneBuilder Build(bool editor = false, string savePath = null, string levelsFolder = null)
     {
         EngineLoop.Clear();
+        ResetGameEvents();
         Application.persistentDataPath = savePath ?? DefaultSavePath;
         Directory.CreateDirectory(Application.persistentDataPath);
         var builder = new SceneBuilder(editor, levelsFolder ?? DefaultLevelsFolder);
@@ -75,6 +77,24 @@ public partial class SceneBuilder
             if (root.active) root.go.SetActive(true);
         }
         return builder;
+    }
+
+    /// <summary>
+    /// Static events outlive a scene; a new scene starts with none, as a new run of the program would.
+    /// </summary>
+    static void ResetGameEvents()
+    {
+        foreach (var field in typeof(GameEvents).GetFields(BindingFlags.Public | BindingFlags.Static))
+        {
+            field.SetValue(null, Activator.CreateInstance(field.FieldType));
+        }
+        foreach (var type in typeof(GameEvents).Assembly.GetTypes())
+        {
+            foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+            {
+                if (typeof(Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
+            }
+        }
     }
 
     public static string DefaultSavePath

@@ -159,9 +159,9 @@ public class LevelListItem : MonoBehaviour {
 
     public void OnClicked() {
         
-        // Assigned lists load by position; other lists load by level data.
+        // Assigned lists load by position, after the "new level" entry; other lists load by level data.
         if(parentList.listType == LevelSelectorList.LevelListType.Assigned) {
-            LevelManager.Instance.LoadLevel(transform.GetSiblingIndex());
+            LevelManager.Instance.LoadLevel(transform.GetSiblingIndex() - 1);
         } else {
             LevelManager.Instance.LoadLevel(level);    
         }

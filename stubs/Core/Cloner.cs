@@ -98,7 +98,7 @@ namespace UnityEngine
         {
             if (f.IsStatic || f.IsLiteral || f.IsInitOnly && f.DeclaringType.Assembly != engine) return false;
             if (f.DeclaringType.Assembly == engine) return !IsBookkeeping(f);
-            if (f.IsNotSerialized) return false;
+            if ((f.Attributes & FieldAttributes.NotSerialized) != 0) return false;
             if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) return false;
             return SerialisableType(f.FieldType);
         }
@@ -115,7 +115,7 @@ namespace UnityEngine
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (t.IsArray || t.IsGenericType || t.IsAbstract || t.IsInterface) return false;
             if (t.Assembly == engine && t.IsValueType) return true;
-            return t.IsSerializable || t.GetCustomAttribute<SerializableAttribute>() != null;
+            return (t.Attributes & TypeAttributes.Serializable) != 0;
         }
 
         static void CopyFields(object source, object target, Dictionary<Object, Object> map)
