@@ -64,10 +64,15 @@ public class Host
         Frames(1);
     }
 
-    /// <summary>Clicks the active, interactable button named name; false when there is none.</summary>
+    /// <summary>
+    /// Clicks the active, interactable button named name, or else labelled name; false when there
+    /// is none.
+    /// </summary>
     public bool Click(string name)
     {
-        var button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name && b.interactable);
+        var buttons = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.interactable).ToArray();
+        var button = buttons.FirstOrDefault(b => b.name == name)
+            ?? buttons.FirstOrDefault(b => b.GetComponentsInChildren<TextMeshProUGUI>().Any(t => string.Equals(t.text, name, StringComparison.OrdinalIgnoreCase)));
         if (button == null) return false;
         button.onClick.Invoke();
         Frames(1);
@@ -90,7 +95,7 @@ public class Host
         var sb = new StringBuilder();
         var manager = LevelManager.Instance;
         var level = manager.currentLevel;
-        sb.AppendLine($"level {manager.currentLevelIndex} {level.name} state {level.State} complete {level.complete} paused {manager.paused} editor {manager.editorMode}");
+        sb.AppendLine($"level {manager.currentLevelIndex} {level.name} state {level.State} complete {level.complete} paused {manager.paused} editor {manager.editorMode} title {Title.Instance.show}");
         var camera = HexFallsCamera.Instance;
         sb.AppendLine($"camera {F(camera.transform.position)} waitingAboveLevel {camera.waitingAboveLevel} transitioning {camera.IsTransitioning}");
         sb.AppendLine("screens: " + string.Join(", ", scene.canvas.GetComponentsInChildren<UiScreen>().Select(s => s.id.ToString())));
