@@ -226,8 +226,9 @@ public partial class SceneBuilder
         template.name = "PlainTemplate";
         template.data = flowerData;
         // Spread back along the camera's path; the last ones come into view once the thank-you
-        // screen is up.
-        Vector3[] flowers = { new Vector3(-1f, 0f, 1f), new Vector3(1f, 0f, 0.5f), new Vector3(0f, 0f, -1f), new Vector3(-0.5f, 0f, -5f), new Vector3(0.5f, 0f, -9f), new Vector3(-0.5f, 0f, -12f) };
+        // screen is up. They stand two units above the water plane: the wetness front falls with
+        // height, and there it reaches them while they are on screen.
+        Vector3[] flowers = { new Vector3(-1f, 2f, 1f), new Vector3(1f, 2f, 0.5f), new Vector3(0f, 2f, -1f), new Vector3(-0.5f, 2f, -5f), new Vector3(0.5f, 2f, -9f), new Vector3(-0.5f, 2f, -12f) };
         for (int i = 0; i < flowers.Length; i++)
         {
             var flower = Child<CutsceneFlower>(go, "CutsceneFlower" + i);
@@ -236,7 +237,7 @@ public partial class SceneBuilder
             flower.flowerPrefab = flowerPrefab;
             flower.waitForThankyou = i >= 4;
         }
-        Vector3[] grasses = { new Vector3(-0.5f, 0f, 0.5f), new Vector3(1.5f, 0f, -0.5f), new Vector3(1f, 0f, -6f), new Vector3(-1f, 0f, -11f) };
+        Vector3[] grasses = { new Vector3(-0.5f, 2f, 0.5f), new Vector3(1.5f, 2f, -0.5f), new Vector3(1f, 2f, -6f), new Vector3(-1f, 2f, -11f) };
         for (int i = 0; i < grasses.Length; i++)
         {
             var grass = Child<CutsceneGrass>(go, "CutsceneGrass" + i);

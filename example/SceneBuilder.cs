@@ -60,6 +60,8 @@ public partial class SceneBuilder
     {
         EngineLoop.Clear();
         ResetGameEvents();
+        Application.quitRequested = false;
+        Screen.fullScreen = false;
         Application.persistentDataPath = savePath ?? DefaultSavePath;
         Directory.CreateDirectory(Application.persistentDataPath);
         var builder = new SceneBuilder(editor, levelsFolder ?? DefaultLevelsFolder);
