@@ -57,7 +57,9 @@ public partial class SceneBuilder
         environment.grass = BurstParticles(root, "Grass");
         environment.grassSunny = BurstParticles(root, "Grass Sunny");
 
-        // Environment poses the timeline by hand: one clip spanning the whole fall.
+        // Environment poses the timeline by hand: one clip spanning the whole fall. The stand-in
+        // Animator has no curves, so the pose changes nothing: backgroundIndex, padMix, mainSongMix,
+        // windVolume and birdVolume keep the values set here.
         var timeline = new RuntimeAnimatorController { name = "Environment Timeline" };
         timeline.AddState("Environment", 1f);
         environment.timeline = Add<Animator>(root);

@@ -63,7 +63,7 @@ public class MenuTests
         string[] english = Options.Select(Label).ToArray();
         Assert.True(host.Click("Language"));
         Assert.Equal(new[] { "ENGLISH /", "FRANÇAIS /" }, UnityEngine.Object.FindObjectsOfType<LanguageMenuItem>().Select(item => item.label.text));
-        Assert.True(host.Click("FRANÇAIS /"));
+        Assert.True(host.Click("FRANÇAIS"));
 
         Assert.True(MainMenu.Instance.optionsScreen.activeSelf);
         string[] french = Options.Select(Label).ToArray();

@@ -95,11 +95,13 @@ namespace EPPZ.Cloud
         }
 
         /// <summary>
-        /// Forgets the handlers and pending changes, for a host that builds a new scene.
+        /// Forgets the handlers, pending changes and the values read, for a host that builds a new
+        /// scene: the store is read again, as a new run of the program would.
         /// </summary>
         internal static void Reset()
         {
             onCloudChange = null;
+            values = null;
             queued.Clear();
             due.Clear();
         }
