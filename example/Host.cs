@@ -58,9 +58,9 @@ public class Host
         Frames(1);
     }
 
-    public void MouseButton(bool down)
+    public void MouseButton(bool down, int button = 0)
     {
-        Input.SetMouseButton(0, down);
+        Input.SetMouseButton(button, down);
         Frames(1);
     }
 
@@ -72,7 +72,7 @@ public class Host
     {
         var buttons = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.interactable).ToArray();
         var button = buttons.FirstOrDefault(b => b.name == name)
-            ?? buttons.FirstOrDefault(b => b.GetComponentsInChildren<TextMeshProUGUI>().Any(t => string.Equals(t.text, name, StringComparison.OrdinalIgnoreCase)));
+            ?? buttons.FirstOrDefault(b => b.GetComponentsInChildren<TextMeshProUGUI>().Any(t => string.Equals(t.text.TrimEnd(' ', '/'), name, StringComparison.OrdinalIgnoreCase)));
         if (button == null) return false;
         button.onClick.Invoke();
         Frames(1);
@@ -96,6 +96,7 @@ public class Host
         var manager = LevelManager.Instance;
         var level = manager.currentLevel;
         sb.AppendLine($"level {manager.currentLevelIndex} {level.name} state {level.State} complete {level.complete} paused {manager.paused} editor {manager.editorMode} title {Title.Instance.show}");
+        sb.AppendLine("progress: " + string.Join(", ", manager.metadata.levels.Select(m => $"{m.name} {(m.complete ? "complete" : "open")} {m.numMoves}")) + $"; unlocked {manager.maxLevelUnlocked} selectable {manager.maxSelectableLevel}");
         var camera = HexFallsCamera.Instance;
         sb.AppendLine($"camera {F(camera.transform.position)} waitingAboveLevel {camera.waitingAboveLevel} transitioning {camera.IsTransitioning}");
         sb.AppendLine("screens: " + string.Join(", ", scene.canvas.GetComponentsInChildren<UiScreen>().Select(s => s.id.ToString())));
@@ -105,6 +106,13 @@ public class Host
         }
         var buttons = scene.canvas.GetComponentsInChildren<Button>().Where(b => b.interactable).Select(b => b.name);
         sb.AppendLine("buttons: " + string.Join(", ", buttons));
+        if (CutsceneController.Instance)
+        {
+            var grown = UnityEngine.Object.FindObjectsOfType<CutsceneEntity>().Where(e => e.child != null)
+                .Select(e => e.name + (e.visible ? "" : " (off screen)"));
+            bool thanks = UnityEngine.Object.FindObjectOfType<ThanksScreen>().animator.GetBool("show");
+            sb.AppendLine($"cutscene: thanks {thanks}, grown: " + string.Join(", ", grown));
+        }
         sb.AppendLine("achievements: " + string.Join(", ", Social.reported.Select(r => $"{r.id} {r.progress}")));
         sb.AppendLine("haptics: " + string.Join(", ", Taptic.played));
         sb.AppendLine("board (x,y height type water wet moss bigmoss flower):");
@@ -153,10 +161,13 @@ public class Host
                     : new Vector3(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture), 0));
                 break;
             case "down":
-                MouseButton(true);
-                break;
             case "up":
-                MouseButton(false);
+                MouseButton(parts[0] == "down", parts.Length > 1 && parts[1] == "right" ? 1 : 0);
+                break;
+            case "hold":
+            case "release":
+                if (Enum.TryParse(parts[1], true, out KeyCode held)) Input.SetKey(held, parts[0] == "hold");
+                else write("no key " + parts[1]);
                 break;
             case "show":
                 write(Show());

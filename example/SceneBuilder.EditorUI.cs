@@ -1,19 +1,34 @@
 // The editor's UI: the level select screen with the assigned and unassigned level lists (a list
 // item prefab with its thumbnail and drag handle, the drop placeholder, the cursor tracker that
 // carries a dragged item), and the tools screen with the edit modes, test, unlock all, revert,
-// save, save copy, new, delete and the flower templates.
+// save, save copy, new, delete and the flower templates; the blank level New starts from, and the
+// folder the editor's asset database saves levels in.
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public partial class SceneBuilder
 {
     public LevelSelectorList assignedList, unassignedList;
+    public LevelData newLevelData;
 
     static readonly Vector2 UiListItemSize = new Vector2(300f, 200f);
     static readonly Vector2 UiToolSize = new Vector2(200f, 50f);
 
     partial void BuildEditorUI()
     {
+        // The editor saves levels where the scene reads them.
+        UnityEditor.AssetDatabase.folder = levelsFolder;
+
+        // The blank level New starts from: an empty grid of the default size.
+        newLevelData = ScriptableObject.CreateInstance<LevelData>();
+        newLevelData.name = "New Level";
+        newLevelData.tiles = new Tile[newLevelData.gridSize * newLevelData.gridSize];
+        for (int i = 0; i < newLevelData.tiles.Length; i++)
+        {
+            newLevelData.tiles[i] = new Tile { coordinate = new IntVector2(i % newLevelData.gridSize, i / newLevelData.gridSize) };
+        }
+
         var tools = UiNewScreen(UiScreen.Id.EditorTools);
         string[] toolNames = { "Manipulate", "Paint", "Flowers", "Water", "Test", "UnlockAll", "Revert", "Save", "SaveCopy", "New", "Delete" };
         string[] toolMethods =
@@ -77,6 +92,13 @@ public partial class SceneBuilder
         var handle = Child(itemObject, "Handle", true);
         UiSize(handle, new Vector2(1f, .5f), new Vector2(-35f, 0f), new Vector2(50f, 180f));
         Add<Image>(handle);
+        var trigger = Add<EventTrigger>(handle);
+        var pressed = new EventTrigger.Entry { eventID = EventTriggerType.PointerDown };
+        pressed.callback.AddPersistentListener(item.OnHandlePressed);
+        var released = new EventTrigger.Entry { eventID = EventTriggerType.PointerUp };
+        released.callback.AddPersistentListener(item.OnHandleReleased);
+        trigger.triggers.Add(pressed);
+        trigger.triggers.Add(released);
 
         var dummy = Prefab("LevelListDummy", true);
         UiSize(dummy, UiTopLeft, Vector2.zero, UiListItemSize);

@@ -18,6 +18,7 @@ public partial class SceneBuilder
     {
         levelManager.levels = levels;
         levelManager.unassignedLevels = unassignedLevels;
+        levelManager.newLevelData = newLevelData;
         levelManager.levelGroupIndices = levelGroupIndices;
         levelManager.blankLevelPrefab = levelPrefab;
         levelManager.flowerPrefab = flowerPrefab;

@@ -2548,6 +2548,12 @@ public class Level : MonoBehaviour
 	private void UpdateInputEditorMode()
 	{
 		NextLevelButton.Instance.Disable();
+		// The editor works on the level itself, not on the title view from above it.
+		if (HexFallsCamera.Instance.waitingAboveLevel)
+		{
+			Title.Instance.Hide();
+			HexFallsCamera.Instance.CancelTransition();
+		}
 
 		// Screen navigation.
 		if (ScreenManager.instance.currentScreen.id == UiScreen.Id.EditorLevelSelect)

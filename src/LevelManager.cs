@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
+using UnityEditor;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
@@ -312,16 +313,38 @@ public class LevelManager : MonoBehaviour
         editMode = EditMode.Water;
     }
 
+    /// <summary>
+    /// Writes the edited level over its asset, so revert and later loads start from it.
+    /// </summary>
     public void SaveCurrentLevel()
     {
+        EditorUtility.CopySerialized(currentLevel.data, currentLevelData);
+        EditorUtility.SetDirty(currentLevelData);
+        AssetDatabase.SaveAssets();
     }
 
+    /// <summary>
+    /// The edited level becomes a new asset beside the original, with a numbered name, among the
+    /// unassigned levels; editing goes on in the copy.
+    /// </summary>
     public void SaveCopyOfCurrentLevel()
     {
+        LevelData copy = Instantiate(currentLevel.data);
+        AssetDatabase.CreateAsset(copy, AssetDatabase.GenerateUniqueAssetPath(AssetDatabase.GetAssetPath(currentLevelData)));
+        unassignedLevels.levels.Add(copy);
+        LoadLevel(copy);
     }
 
+    /// <summary>
+    /// A new asset made from the blank level, among the unassigned levels, opened in the tools.
+    /// </summary>
     public void NewLevel()
     {
+        LevelData level = Instantiate(newLevelData);
+        AssetDatabase.CreateAsset(level, AssetDatabase.GenerateUniqueAssetPath(AssetDatabase.GetAssetPath(newLevelData)));
+        unassignedLevels.levels.Add(level);
+        LoadLevel(level);
+        ScreenManager.instance.SetScreen(UiScreen.Id.EditorTools);
     }
 
     public void UnlockAllLevels()
@@ -334,8 +357,16 @@ public class LevelManager : MonoBehaviour
         RestartLevel();
     }
 
+    /// <summary>
+    /// Takes the level out of both lists and deletes its asset, then returns to the level lists to
+    /// choose another.
+    /// </summary>
     public void DeleteCurrentLevel()
     {
+        levels.levels.Remove(currentLevelData);
+        unassignedLevels.levels.Remove(currentLevelData);
+        AssetDatabase.DeleteAsset(AssetDatabase.GetAssetPath(currentLevelData));
+        ScreenManager.instance.SetScreen(UiScreen.Id.EditorLevelSelect);
     }
 
 
