@@ -104,9 +104,21 @@ public partial class SceneBuilder
         get { return System.Environment.GetEnvironmentVariable("GAME_SAVE_PATH") ?? Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "hexpuzzle"); }
     }
 
+    /// <summary>
+    /// The levels that ship in src/Resources/Levels, so the editor saves where they come from;
+    /// outside the source tree, the copy beside the program.
+    /// </summary>
     public static string DefaultLevelsFolder
     {
-        get { return Path.Combine(AppContext.BaseDirectory, "Resources", "Levels"); }
+        get
+        {
+            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            {
+                string source = Path.Combine(dir.FullName, "src", "Resources", "Levels");
+                if (Directory.Exists(source)) return source;
+            }
+            return Path.Combine(AppContext.BaseDirectory, "Resources", "Levels");
+        }
     }
 
     partial void BuildPrefabs();
