@@ -1,17 +1,17 @@
 // Stand-in for the engine's PlayerPrefs: integer preferences kept in playerprefs.json in
 // Application.persistentDataPath, written on Save.
 using System.Collections.Generic;
-using System.IO;
-using Newtonsoft.Json;
 
 namespace UnityEngine
 {
     public static class PlayerPrefs
     {
-        private const string fileName = "playerprefs.json";
+        private static readonly IntFile file = new IntFile("playerprefs.json");
 
-        private static Dictionary<string, int> values;
-        private static string loadedPath;
+        private static Dictionary<string, int> Values
+        {
+            get { return file.Values; }
+        }
 
         public static int GetInt(string key)
         {
@@ -46,31 +46,7 @@ namespace UnityEngine
 
         public static void Save()
         {
-            File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values, Formatting.Indented));
-        }
-
-        private static string FilePath
-        {
-            get { return Path.Combine(Application.persistentDataPath, fileName); }
-        }
-
-        /// <summary>
-        /// Read from the file on first use, and again when the host points persistentDataPath elsewhere.
-        /// </summary>
-        private static Dictionary<string, int> Values
-        {
-            get
-            {
-                string path = FilePath;
-                if (values == null || loadedPath != path)
-                {
-                    values = File.Exists(path)
-                        ? JsonConvert.DeserializeObject<Dictionary<string, int>>(File.ReadAllText(path))
-                        : new Dictionary<string, int>();
-                    loadedPath = path;
-                }
-                return values;
-            }
+            file.Save();
         }
     }
 }

@@ -1,9 +1,7 @@
 // Stand-in for the platform's cloud key-value store (EPPZ.Cloud): a local store kept in cloud.json
 // in Application.persistentDataPath. Its changes reach onCloudChange on a later frame, as a cloud's do.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
 using UnityEngine;
 
 namespace EPPZ.Cloud
@@ -30,10 +28,7 @@ namespace EPPZ.Cloud
 
         public static event ChangeHandler onCloudChange;
 
-        private const string fileName = "cloud.json";
-
-        private static Dictionary<string, int> values;
-        private static string loadedPath;
+        private static readonly IntFile file = new IntFile("cloud.json");
 
         private class Change
         {
@@ -71,7 +66,7 @@ namespace EPPZ.Cloud
         public static void SetIntForKey(string key, int value)
         {
             Values[key] = value;
-            File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values, Formatting.Indented));
+            file.Save();
             Queue(new string[] { key }, ChangeReason.ServerChange);
         }
 
@@ -101,7 +96,7 @@ namespace EPPZ.Cloud
         internal static void Reset()
         {
             onCloudChange = null;
-            values = null;
+            file.Forget();
             queued.Clear();
             due.Clear();
         }
@@ -111,28 +106,9 @@ namespace EPPZ.Cloud
             queued.Add(new Change { keys = keys, reason = reason });
         }
 
-        private static string FilePath
-        {
-            get { return Path.Combine(Application.persistentDataPath, fileName); }
-        }
-
-        /// <summary>
-        /// Read from the file on first use, and again when the host points persistentDataPath elsewhere.
-        /// </summary>
         private static Dictionary<string, int> Values
         {
-            get
-            {
-                string path = FilePath;
-                if (values == null || loadedPath != path)
-                {
-                    values = File.Exists(path)
-                        ? JsonConvert.DeserializeObject<Dictionary<string, int>>(File.ReadAllText(path))
-                        : new Dictionary<string, int>();
-                    loadedPath = path;
-                }
-                return values;
-            }
+            get { return file.Values; }
         }
     }
 }
