@@ -6,10 +6,10 @@ public partial class SceneBuilder
     partial void BuildManagers()
     {
         var managers = Root("Managers");
-        settingsManager = Add<SettingsManager>(managers);
-        storageManager = Add<StorageManager>(managers);
-        achievementManager = Add<AchievementManager>(managers);
-        localizationManager = Add<LocalizationManager>(managers);
+        Add<SettingsManager>(managers);
+        Add<StorageManager>(managers);
+        Add<AchievementManager>(managers);
+        Add<LocalizationManager>(managers);
         levelManager = Add<LevelManager>(Root("LevelManager"));
         levelManager.editorMode = editor;
     }

@@ -46,7 +46,6 @@ public partial class SceneBuilder
         scaler.referenceResolution = new Vector2(1920f, 1080f);
         scaler.matchWidthOrHeight = 1f;
         Add<MainCanvas>(canvasObject);
-        canvasRect = (RectTransform)canvasObject.transform;
         Add<AttractVideoPlayer>(canvasObject);
 
         uiBase = UiStretch(canvasObject, "Base");

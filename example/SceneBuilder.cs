@@ -17,10 +17,6 @@ public partial class SceneBuilder
 
     // Managers (SceneBuilder.Managers.cs).
     public LevelManager levelManager;
-    public StorageManager storageManager;
-    public SettingsManager settingsManager;
-    public AchievementManager achievementManager;
-    public LocalizationManager localizationManager;
 
     // Prefabs and levels (SceneBuilder.Prefabs.cs, SceneBuilder.Levels.cs).
     public Level levelPrefab;
@@ -43,7 +39,6 @@ public partial class SceneBuilder
 
     // UI (SceneBuilder.UI.cs).
     public Canvas canvas;
-    public RectTransform canvasRect;
     public UnityEngine.EventSystems.EventSystem eventSystem;
 
     SceneBuilder(bool editor, string levelsFolder)
