@@ -58,7 +58,18 @@ namespace UnityEngine
             while (stack.Count > 0)
             {
                 var top = stack.Peek();
-                if (!top.MoveNext())
+                bool moved;
+                try
+                {
+                    moved = top.MoveNext();
+                }
+                catch (System.Exception e)
+                {
+                    // The engine logs the exception and ends the coroutine.
+                    Debug.LogException(e);
+                    break;
+                }
+                if (!moved)
                 {
                     stack.Pop();
                     continue;

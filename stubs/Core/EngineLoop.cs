@@ -28,7 +28,8 @@ namespace UnityEngine
             return found;
         }
 
-        /// Calls a message by name on one object; returns false when it has no such method.
+        /// Calls a message by name on one object; returns false when it has no such method. An
+        /// exception it throws is logged and the frame goes on, as in the engine.
         internal static bool Call(object target, string name, params object[] args)
         {
             var m = FindMethod(target.GetType(), name);
@@ -42,8 +43,8 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                throw;
+                Debug.LogException(e.InnerException);
+                return true;
             }
             if (result is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
             return true;

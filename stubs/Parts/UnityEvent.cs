@@ -55,11 +55,20 @@ namespace UnityEngine.Events
                 }
                 catch (TargetInvocationException e)
                 {
-                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                    Debug.LogException(e.InnerException);
                 }
             }
             foreach (UnityAction call in m_Calls.ToArray())
-                call();
+            {
+                try
+                {
+                    call();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
         }
     }
 }

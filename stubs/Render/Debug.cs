@@ -19,6 +19,12 @@ namespace UnityEngine
         {
             Console.WriteLine("Error: " + (message == null ? "Null" : message.ToString()));
         }
+
+        /// Prints the exception's type, message and stack, as the engine's console does.
+        public static void LogException(Exception exception)
+        {
+            Console.WriteLine(exception.ToString());
+        }
     }
 
     public static class Gizmos
