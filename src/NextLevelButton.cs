@@ -17,11 +17,23 @@ public class NextLevelButton : MonoBehaviour
     {
         Instance = this;
         GameEvents.levelComplete.listener += Show;
+        GameEvents.undo.listener += OnUndo;
     }
 
     void OnDestroy()
     {
         GameEvents.levelComplete.listener -= Show;
+        GameEvents.undo.listener -= OnUndo;
+    }
+
+    /// <summary>
+    /// An undo or a restart leaves the level not complete, so the button goes, unless it is the
+    /// one waiting to take the camera down into the level.
+    /// </summary>
+    void OnUndo(Tile tile, Vector3 pos)
+    {
+        if (!HexFallsCamera.Instance.waitingAboveLevel)
+            Disable();
     }
 
     public void Show()

@@ -129,8 +129,11 @@ public class PlayTests
 
         host.Push(4, 3);
         Assert.NotEqual(start, Heights());
+        host.Frames(600);
+        Assert.True(NextLevelButton.Instance.button.gameObject.activeInHierarchy);
         host.Key("Z");
         Assert.Equal(start, Heights());
+        Assert.False(NextLevelButton.Instance.button.gameObject.activeInHierarchy);
 
         host.Frames(60);
         host.Push(4, 3);
@@ -139,8 +142,10 @@ public class PlayTests
 
         host.Frames(60);
         host.Push(4, 3);
+        host.Frames(600);
         Assert.True(host.Click("Restart"));
         Assert.Equal(start, Heights());
+        Assert.False(NextLevelButton.Instance.button.gameObject.activeInHierarchy);
     }
 
     [Fact]
