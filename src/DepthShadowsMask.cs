@@ -21,7 +21,7 @@ public class DepthShadowsMask : MonoBehaviour
         Instance = this;
 
         // Extra rotation turns the child's long local Y axis to follow the light direction.
-        transform.rotation = Quaternion.Euler(0, 90, 90) * directionalLight.rotation;
+        transform.rotation = directionalLight.rotation * Quaternion.Euler(0, 90, 90);
 
         // Offsets the child by the expansions so the mask spans ±horizontalExpansion around the
         // pivot; e.g. 1.0 gives width 2.

@@ -549,7 +549,7 @@ public class Flower : MonoBehaviour {
             data.petalGrowthPattern.curl2 +
             data.petalGrowthPattern.curl2 +
             data.petalGrowthPattern.curl3
-                ) / 3;
+                ) / 6;
         float petalCurlScale = 1 - petalRange;
 
 

@@ -276,7 +276,7 @@ public class HexPillar : MonoBehaviour
 			// topSharedMaterial keeps the chosen asset rather than that copy, which is why the
 			// comparison above still works. hasBeenWet keeps this running after wetness reaches 0,
 			// so the final 0 still reaches the shader.
-			if((wetness > 0 || hasBeenWet)  && top.material != mossyDirtMaterialNoShadows && top.material != rockMaterial)
+			if((wetness > 0 || hasBeenWet)  && topMaterial != mossyDirtMaterialNoShadows && topMaterial != rockMaterial)
 			{
 				{
 					top.material.SetFloat("_Wetness", wetness);
@@ -1046,7 +1046,7 @@ public class HexPillar : MonoBehaviour
 						Tile neighborTile = level.data.tiles[axial.x + axial.y * level.data.gridSize];
 						// A missing neighbor, or a waterfall edge this tile does not own, marks
 						// the edge so updateWaterfalls shows that fall.
-						if(neighborTile.type == Tile.Type.None || (level.hasWaterfall(tile, neighborTile) && !tile.hasWaterfall[k]))
+						if(neighborTile.type == Tile.Type.None || (level.hasWaterfall(tile, neighborTile) && !tile.hasWaterfall[worldAxisIndex]))
 						{
 							hasWaterEdge[worldAxisIndex] = true;
 							if(neighborTile.type == Tile.Type.None)

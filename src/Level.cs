@@ -352,7 +352,7 @@ public class Level : MonoBehaviour
 
 	public void DestroyHexPillars()
 	{
-		HexPillar[] pillars = GetComponentsInChildren<HexPillar>();
+		HexPillar[] pillars = GetComponentsInChildren<HexPillar>(true);
 		foreach (HexPillar pillar in pillars)
 		{
 			DestroyHexPillar(pillar);

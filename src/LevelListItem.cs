@@ -146,6 +146,12 @@ public class LevelListItem : MonoBehaviour {
     /// Takes the placeholder's slot, then destroys the placeholder.
     /// </summary>
     public void OnHandleReleased() {
+        // Released before LateUpdate took the item out of its list: nothing to put back.
+        if(pressedHandle) {
+            pressedHandle = false;
+            isDragging = false;
+            return;
+        }
         isDragging = false;
         transform.SetParent(dummy.parent);
         int handleIndex = dummy.GetSiblingIndex(); 

@@ -13,7 +13,7 @@ public static class MathUtils {
     /// Box-Muller transform; u1 must be above zero or Log returns negative infinity.
     /// </summary>
     public static float RandomNormal(float mean, float stdDev) {
-        float u1 = Random.value; //uniform(0,1] random doubles
+        float u1 = Random.Range(float.Epsilon, 1f); //uniform(0,1] random doubles
         float u2 = Random.value;
         float randStdNormal = Mathf.Sqrt(-2.0f * Mathf.Log(u1)) *
                      Mathf.Sin((2.0f * Mathf.PI) * u2); //random normal(0,1)
@@ -48,7 +48,7 @@ public static class MathUtils {
         var i1 = point1 * t1;
         // Bilinear blend across the rhombus; t1 and t2 are independent, so sampling is uniform
         // over it.
-        var i2 = Vector3.Lerp(point2, point3, t1);
+        var i2 = Vector3.Lerp(point3, point2, t1);
 
         return Vector3.Lerp(i1, i2, t2) * hexRadius;
     }

@@ -77,10 +77,10 @@ public static class MeshGeneration {
         offset2BillboardSpace.Normalize();
 
         var halfSum = (offset1BillboardSpace + offset2BillboardSpace).normalized;
-        // Shortens the bisector so its projection onto each edge direction matches, keeping the
+        // Lengthens the bisector so its projection onto each edge direction is one, keeping the
         // inset parallel to the edges.
         float t = Vector2.Dot(halfSum, offset1BillboardSpace);
-        var projected = halfSum * t;
+        var projected = halfSum / t;
 
         var ray = new Ray(projected, Vector3.forward);
         float dist = 0;

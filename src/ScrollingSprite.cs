@@ -13,6 +13,9 @@ public class ScrollingBackground : MonoBehaviour {
     void Start() {
         HexFallsCamera.postCameraUpdate += postCameraUpdate;
     }
+    void OnDestroy() {
+        HexFallsCamera.postCameraUpdate -= postCameraUpdate;
+    }
     void postCameraUpdate() {
         float y1 = LevelManager.Instance.currentLevelIndex * 26.25f;
         Vector2 cameraPosition = HexFallsCamera.Instance.rootTransform.position;
@@ -42,6 +45,10 @@ public class ScrollingSprite : MonoBehaviour {
 
     public void Start() {
         HexFallsCamera.postCameraUpdate += postCameraUpdate;
+    }
+
+    public void OnDestroy() {
+        HexFallsCamera.postCameraUpdate -= postCameraUpdate;
     }
 
     protected virtual void postCameraUpdate() {

@@ -97,7 +97,7 @@ public class Song : MonoBehaviour
 
             // The ending flourish only layers in on the second-last level once that level is
             // complete.
-            if (LevelManager.Instance.currentLevelIndex == LevelManager.Instance.levels.Count - 2 && LevelManager.Instance.currentLevel.complete)
+            if (endingFlourish != null && LevelManager.Instance.currentLevelIndex == LevelManager.Instance.levels.Count - 2 && LevelManager.Instance.currentLevel.complete)
                 endingFlourish.Play(pos, 1, true, syncedDspTime + noJitterDelay);
 
             if (flourish2 != null && Environment.Instance.padMix > 0)
@@ -109,7 +109,7 @@ public class Song : MonoBehaviour
         {
             flourish.Play(pos, 1);
 
-            if (LevelManager.Instance.currentLevelIndex == LevelManager.Instance.levels.Count - 2)
+            if (endingFlourish != null && LevelManager.Instance.currentLevelIndex == LevelManager.Instance.levels.Count - 2 && LevelManager.Instance.currentLevel.complete)
                 endingFlourish.Play(pos, 1);
 
             if (flourish2 != null && Environment.Instance.padMix > 0)

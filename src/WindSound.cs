@@ -59,7 +59,7 @@ public class WindSound : SoundCollection
         float a1 = val.x + Environment.Instance.detailWind.sample(windSampleOffset + samplePosOffset, detailWindStrength, false).x;
 
         val = Environment.Instance.gustWind.sample(-windSampleOffset + samplePosOffset, gustWindStrength, false);
-        float a2 = val.x + Environment.Instance.detailWind.sample(-windSampleOffset + samplePosOffset, detailWindStrength, false).y;
+        float a2 = val.x + Environment.Instance.detailWind.sample(-windSampleOffset + samplePosOffset, detailWindStrength, false).x;
         float highest = gustWindStrength + detailWindStrength;
 
         // Wind samples are negative, so the result is 1 at full strength and falls as wind drops.

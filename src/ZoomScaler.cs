@@ -22,6 +22,9 @@ public class ZoomScaler : MonoBehaviour {
         baseHeight = scaler.referenceResolution.y;
         HexFallsCamera.postCameraUpdate += UpdateCanvasScaling;
     }
+    void OnDestroy() {
+        HexFallsCamera.postCameraUpdate -= UpdateCanvasScaling;
+    }
 
     public void UpdateCanvasScaling() {
         Vector2 res = scaler.referenceResolution;

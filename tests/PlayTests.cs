@@ -111,11 +111,19 @@ public class PlayTests
         File.WriteAllText(Path.Combine(saves, "savedata.txt"), "CurrentLevel:1\n");
         var host = Enter(saves);
         host.Push(4, 3);
+        var level = LevelManager.Instance.currentLevel;
+        var top = level.hexPillars[level.arrayIndex(5, 3)].top;
         bool bigMossFirst = false;
         for (int i = 0; i < 900 && !TileAt(5, 4).hasFlower; i++)
         {
             host.Frames(1);
-            if (TileAt(5, 3).hasBigMoss && !TileAt(5, 4).hasFlower) bigMossFirst = true;
+            if (TileAt(5, 3).hasBigMoss && !TileAt(5, 4).hasFlower)
+            {
+                bigMossFirst = true;
+                // The growing moss's no-shadows material is left out of the wetness.
+                Assert.StartsWith("MossyDirtNoShadows", top.sharedMaterial.name);
+                Assert.Equal(0f, top.sharedMaterial.GetFloat("_Wetness"));
+            }
         }
         Assert.True(bigMossFirst);
         Assert.True(TileAt(5, 4).hasFlower);

@@ -128,6 +128,8 @@ public class WorldTests
         host.Push(4, 3);
         Assert.True(camera.depthShadowsTexture.updateCount > renders);
         Assert.Equal(1f, Shader.GetGlobalFloat("_UseShadowMask"));
+        // The mask's long axis lies along the light.
+        Assert.True(Vector3.Dot(scene.depthShadowsMask.transform.up, scene.directionalLight.transform.forward) > .999f);
 
         // A level's own zoom limit frames it closer but leaves the UI scale alone.
         LevelManager.Instance.currentLevel.data.zoom = 1.25f;
@@ -168,6 +170,15 @@ public class WorldTests
         var material = env.GetComponentInChildren<Leaves>().meshRenderer.material;
         Assert.True(material.GetVector("_Wind1").x > 0f);
         Assert.True(material.GetVector("_Wind2").x > 0f);
+    }
+
+    [Fact]
+    public void PointsInAHexAreSpreadEvenly()
+    {
+        // Uniform over a hex of circumradius R, the mean squared distance from its centre is 5/12 R².
+        float sum = 0f;
+        for (int i = 0; i < 4000; i++) sum += MathUtils.randomPointInHex().sqrMagnitude;
+        Assert.InRange(sum / 4000 / (MathUtils.hexRadius * MathUtils.hexRadius), 5f / 12f - .025f, 5f / 12f + .025f);
     }
 
     [Fact]
