@@ -137,7 +137,7 @@ public class HexPillar : MonoBehaviour
 		// 1/.5 = 2 per second, a full 0 to 1 change in .5s; while undoing it is 8 per second, or
 		// .125s.
 		bool undoing = Time.time-LevelManager.Instance.lastUndoTime < .25f;
-		float postInflowDelta = 1/wetnessChangeTime * (undoing?4:1);
+		float wetnessChangeRate = 1/wetnessChangeTime * (undoing?4:1);
 		
 		Tile previousTile = null;
 		
@@ -160,14 +160,14 @@ public class HexPillar : MonoBehaviour
 			}
 			else
 			{
-				lines.transform.localScale = new Vector3(1, deltaH * .375f, 1);
+				lines.transform.localScale = new Vector3(1, deltaH * pillarHeight, 1);
 				lines.gameObject.SetActive(true);
 			}
 		}
 		var pos = transform.localPosition;
-		if(pos.y != tile.height * .375f)
+		if(pos.y != tile.height * pillarHeight)
 		{
-			pos.y = tile.height * .375f;
+			pos.y = tile.height * pillarHeight;
 			transform.localPosition = pos;
 		}
 		
@@ -238,7 +238,7 @@ public class HexPillar : MonoBehaviour
 		// Bare wet rock never gains wetness.
 		if(tile.wet && (tile.type != Tile.Type.Rock && tile.type != Tile.Type.Seismic || tile.mossy))
 		{
-				wetness = Mathf.Min(1, wetness + Time.deltaTime*postInflowDelta);
+				wetness = Mathf.Min(1, wetness + Time.deltaTime*wetnessChangeRate);
 				if(firstRefresh)
 					wetness = 1f;
 				else if(shouldUpdateMaterial)
@@ -254,7 +254,7 @@ public class HexPillar : MonoBehaviour
 		}
 		else
 		{
-			wetness = Mathf.Max(0, wetness - Time.deltaTime*postInflowDelta);
+			wetness = Mathf.Max(0, wetness - Time.deltaTime*wetnessChangeRate);
 		}
 
 		if(Application.isPlaying)
@@ -434,15 +434,14 @@ public class HexPillar : MonoBehaviour
 			}
 			if(Random.value < rainLevel*1f*Time.deltaTime)
 			{
-				Vector3 position = transform.position + MathUtils.randomPointInHex();
-				Environment.Instance.MakeRainSplash(position);
+				Environment.Instance.MakeRainSplash(transform.position + MathUtils.randomPointInHex());
 			}
 		}
 		else if(rainLevel > 0 && Random.value < rainLevel*1f*2f*Time.deltaTime)
 		{
 			Vector3 position = transform.position + MathUtils.randomPointInHex();
 			// Raises the splash to the water surface, .375 per water level unit.
-			position.y += tile.waterLevel * .375f;
+			position.y += tile.waterLevel * pillarHeight;
 			Environment.Instance.MakeRainSplash(position);
 		}
 
@@ -526,8 +525,8 @@ public class HexPillar : MonoBehaviour
 		
 		for(int i = 0; i < 6; i++)
 		{
-			IntVector2 coordinate = tile.coordinate + Level.neighborOffsets[i];
-			int neighboringHeight = level.getTileHeight(coordinate);
+			IntVector2 neighborCoordinate = tile.coordinate + Level.neighborOffsets[i];
+			int neighboringHeight = level.getTileHeight(neighborCoordinate);
 			int meshIndex = convertToMeshAxis(i);
 			int colorIndex = meshIndex;
 			if(neighboringHeight > tile.height)
@@ -633,7 +632,7 @@ public class HexPillar : MonoBehaviour
 					rightOcclusion += 1f/9f * 3;
 				}
 				
-				float height = (prevHeight - tile.height) * .375f;
+				float height = (prevHeight - tile.height) * pillarHeight;
 				
 				sideMeshVertices[j * 2].y = height;
 				sideMeshVertices[j * 2 + 1].y = height;
@@ -665,12 +664,12 @@ public class HexPillar : MonoBehaviour
 			{
 				bigMossSideMeshVertices[0].y = 0;
 				bigMossSideMeshVertices[1].y = 0;
-				bigMossSideMeshVertices[2].y = -(.375f/2);
-				bigMossSideMeshVertices[3].y = -(.375f/2);
-				bigMossSideMeshVertices[4].y = -(.375f);
-				bigMossSideMeshVertices[5].y = -(.375f);
-				sideMeshVertices[0].y = -(.375f);
-				sideMeshVertices[1].y = -(.375f);
+				bigMossSideMeshVertices[2].y = -(pillarHeight/2);
+				bigMossSideMeshVertices[3].y = -(pillarHeight/2);
+				bigMossSideMeshVertices[4].y = -pillarHeight;
+				bigMossSideMeshVertices[5].y = -pillarHeight;
+				sideMeshVertices[0].y = -pillarHeight;
+				sideMeshVertices[1].y = -pillarHeight;
 				bigMossSideMeshColors[0] = sidesMeshColors[0];
 				bigMossSideMeshColors[1] = sidesMeshColors[1];
 				bigMossSideMeshColors[2] = Color.Lerp(sidesMeshColors[0], sidesMeshColors[2], .5f);
@@ -820,8 +819,7 @@ public class HexPillar : MonoBehaviour
 		}
 		for(int i = 0; i < waterData.vertices.Length; i++)
 		{
-			WaterVertexInfo info = getVertexInfo(waterData.vertices[i], tile, level, true);
-			waterData[i] = info;
+			waterData[i] = getVertexInfo(waterData.vertices[i], tile, level, true);
 		}
 		
 		if(LevelManager.Instance.onLastLevel)
@@ -1015,7 +1013,7 @@ public class HexPillar : MonoBehaviour
 		float maxHeight = tile.height + result.y;
 		
 		// Converts to world units at .375 per height step, and never goes below minWaterHeight.
-		result.y = Mathf.Max(result.y * .375f, minWaterHeight);
+		result.y = Mathf.Max(result.y * pillarHeight, minWaterHeight);
 		
 		// Neighbors are sampled with recurse false, so recursion is only one level deep.
 		if(recurse)
@@ -1055,7 +1053,7 @@ public class HexPillar : MonoBehaviour
 						
 						// Subtracting worldAxis moves the vertex into the neighbor's local frame.
 						WaterVertexInfo neighborResult = getVertexInfo(vertex - worldAxis, neighborTile, level, false);
-						float neighborHeight = neighborTile.height + neighborResult.y/.375f;
+						float neighborHeight = neighborTile.height + neighborResult.y/pillarHeight;
 						
 						// Blends only when the neighbor's top is not above this water surface and
 						// its water reaches this tile's floor.
@@ -1071,7 +1069,7 @@ public class HexPillar : MonoBehaviour
 							// 1/n gives a running average: the second edge blends at 1/2 and the
 							// third at 1/3.
 							float lerp = 1f/edgesCheckedForMax;
-							float weightedHeight = neighborResult.y + .375f * (neighborTile.height - tile.height);
+							float weightedHeight = neighborResult.y + pillarHeight * (neighborTile.height - tile.height);
 							if(result.y > minWaterHeight)
 							{
 								result.y = Mathf.Lerp(result.y, weightedHeight, lerp);
