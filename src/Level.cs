@@ -197,8 +197,7 @@ public class Level : MonoBehaviour
 		// tiles the pillars now point at.
 		InitializeSimulation();
 
-		Tile tile = undoData.tile;
-		hexPillars[arrayIndex(tile.coordinate)].undo = true;
+		hexPillars[arrayIndex(undoData.tile.coordinate)].undo = true;
 		selectionMarker.CreateUndoEffect(undoData.position);
 
 		UpdateVisuals();
@@ -321,11 +320,11 @@ public class Level : MonoBehaviour
 				if (IsInsideCenterHex(t.coordinate))
 				{
 					// Heights fall off with y, get a random 0–7 jitter, are halved, and are then
-					// offset by waterStabilizeFrames (15).
-					t.height = (centerHexSize - (y - ((gridSize / 2) - (centerHexSize / 2))) + UnityEngine.Random.Range(0, 8)) / 2 + waterStabilizeFrames;
-					t.type = (Tile.Type) (UnityEngine.Random.Range(0f, 1f) > 0.75 ? 2 : 1);
+					// offset by baseHeight (15).
+					t.height = (centerHexSize - (y - ((gridSize / 2) - (centerHexSize / 2))) + UnityEngine.Random.Range(0, 8)) / 2 + baseHeight;
+					t.type = UnityEngine.Random.Range(0f, 1f) > 0.75 ? Tile.Type.Dirt : Tile.Type.Rock;
 					t.mossy = UnityEngine.Random.Range(0f, 1f) > 0.85f;
-					t.waterLevel = UnityEngine.Random.Range(0f, 1f) > 0.95f ? waterFlowFrames : 0;
+					t.waterLevel = UnityEngine.Random.Range(0f, 1f) > 0.95f ? 10 : 0;
 				}
 			}
 		}
@@ -352,8 +351,7 @@ public class Level : MonoBehaviour
 
 	public void DestroyHexPillars()
 	{
-		HexPillar[] pillars = GetComponentsInChildren<HexPillar>(true);
-		foreach (HexPillar pillar in pillars)
+		foreach (HexPillar pillar in GetComponentsInChildren<HexPillar>(true))
 		{
 			DestroyHexPillar(pillar);
 		}
@@ -386,11 +384,11 @@ public class Level : MonoBehaviour
 
 		foreach (LevelData.Doodad doodad in data.doodads)
 		{
-			GameObject obj = Instantiate(doodad.prefab);
-			obj.transform.parent = doodads;
-			obj.transform.localPosition = doodad.position;
-			obj.transform.localRotation = doodad.rotation;
-			obj.transform.localScale = doodad.scale;
+			GameObject doodadObject = Instantiate(doodad.prefab);
+			doodadObject.transform.parent = doodads;
+			doodadObject.transform.localPosition = doodad.position;
+			doodadObject.transform.localRotation = doodad.rotation;
+			doodadObject.transform.localScale = doodad.scale;
 		}
 	}
 
@@ -400,8 +398,7 @@ public class Level : MonoBehaviour
 		{
 			for (int y = 0; y < gridSize; y++)
 			{
-				Tile t = getTile(x, y);
-				t.InitializeInflowBuffers();
+				getTile(x, y).InitializeInflowBuffers();
 			}
 		}
 	}
@@ -602,8 +599,7 @@ public class Level : MonoBehaviour
 			for (int y = 0; y < gridSize; y++)
 			{
 				IntVector2 c = new IntVector2(x, y);
-				Vector3 worldPos = gridToWorldPos(c);
-				float d = Vector3.Distance(pos, worldPos);
+				float d = Vector3.Distance(pos, gridToWorldPos(c));
 				if (d < minDist)
 				{
 					minDist = d;
@@ -1081,26 +1077,26 @@ public class Level : MonoBehaviour
 
 							// Eliminate waterfalls which are no longer in range.
 							t.hasWaterfall[a] = false;
-							float inflow2 = 0.0f;
+							float waterfallInflow = 0.0f;
 							// The fall length is recomputed each step, because the neighbor's
 							// height may have changed since the water was buffered.
-							int f = getWaterfallFlowFrames(t, neighbor);
+							int fallFrames = getWaterfallFlowFrames(t, neighbor);
 	
 							// Accumulate the inflow from any remaining waterfall input.
-							for (int n = 0; n <= f; n++)
+							for (int n = 0; n <= fallFrames; n++)
 							{
 								float input = t.waterfallBuffers[a][n];
-								inflow2 += input;
+								waterfallInflow += input;
 								waterfallIntensity = Mathf.Max(waterfallIntensity, input);
 							}
 
-							if (inflow2 > 0.0f)
+							if (waterfallInflow > 0.0f)
 							{
 								t.hasWaterfall[a] = true;
 								t.hasWaterfallFlow = true;
 
 								// Increment the flow state house keeping.
-								neighbor.postWaterfallLevel += inflow2;
+								neighbor.postWaterfallLevel += waterfallInflow;
 							}
 
 							// A non-fountain waterfall still falling from a dry tile onto useful
@@ -1236,11 +1232,9 @@ public class Level : MonoBehaviour
 					actualVolume = 0f;
 
 					// Check how much actual volume exists.
-					int totalCount = 0;
 					foreach (Tile node in visited)
 					{
 						actualVolume += (node.height + node.waterLevel) - lowestHeight;
-						totalCount += 1;
 					}
 
 					// Check that we are draining at all.
@@ -1329,8 +1323,7 @@ public class Level : MonoBehaviour
 										// The drained water leaves as waterfall flow over every
 										// open or lower edge, so it stays visible.
 										if (neighbor.type == Tile.Type.None || neighbor.height + neighbor.waterLevel < vis.height) {
-											int k = getWaterfallFlowFrames(vis, neighbor);
-											vis.AddWaterfallFlow(waterfallPerTile, a, k);
+											vis.AddWaterfallFlow(waterfallPerTile, a, getWaterfallFlowFrames(vis, neighbor));
 										}
 									}
 								}
@@ -1439,12 +1432,12 @@ public class Level : MonoBehaviour
 			foreach (Tile t in validTiles) {
 				// Rain fills basins to just under their fill height, stopping 0.01 below it. For
 				// example, fillHeight 2 fills to 1.99.
-				if (t.fillHeight > 0 && t.waterLevel < (float)t.fillHeight - waterThreshold) {
-					t.waterLevel = Mathf.Min((float)t.fillHeight - waterThreshold, t.waterLevel + heavyRainInflow * Environment.Instance.currentRainLevel);
+				if (t.fillHeight > 0 && t.waterLevel < t.fillHeight - waterThreshold) {
+					t.waterLevel = Mathf.Min(t.fillHeight - waterThreshold, t.waterLevel + heavyRainInflow * Environment.Instance.currentRainLevel);
 					t.hasWater = true;
 
 					// Verify that this our condition is actually met.
-					if (t.waterLevel < (float)t.fillHeight - 0.825f)
+					if (t.waterLevel < t.fillHeight - 0.825f)
 					{
 						stabilized = false;
 					}
@@ -1511,7 +1504,7 @@ public class Level : MonoBehaviour
 				{
 					t.waterLevel = 0.00001f;
 				}
-				float waterHeight = (float) t.height + baseWater;
+				float waterHeight = t.height + baseWater;
 				float desiredFlowSum = 0f;
 
 				// Fill inflow buffers.
@@ -1532,7 +1525,7 @@ public class Level : MonoBehaviour
 						{
 							// postInflowLevel includes water already sent this step, so later
 							// tiles see earlier transfers and do not overfill.
-							adjacentWaterHeight = (float) neighbor.height + neighbor.postInflowLevel;
+							adjacentWaterHeight = neighbor.height + neighbor.postInflowLevel;
 						}
 					}
 
@@ -1646,8 +1639,7 @@ public class Level : MonoBehaviour
 	{
 		// The desired flow is half the surface difference, because moving that much levels two
 		// equal tiles. It is capped by the water actually present.
-		float desiredFlow = Mathf.Min(waterLevel, (waterHeight - neighborWaterHeight) * 0.5f);
-		return desiredFlow;
+		return Mathf.Min(waterLevel, (waterHeight - neighborWaterHeight) * 0.5f);
 	}
 
 	public bool hasWaterfall(Tile sourceTile, Tile destinationTile)
@@ -1683,7 +1675,6 @@ public class Level : MonoBehaviour
 	}
 
 	public void UpdateRipples() {
-		float flowThreshold = 1f;
 		foreach (Tile t in validTiles)
 		{
 			if (t.type != Tile.Type.None)
@@ -1691,7 +1682,7 @@ public class Level : MonoBehaviour
 				float totalMaxFlow = 0f;
 				for (int a = 0; a < 6; a++)
 				{
-					float maxCumulativeFlow = t.SampleCumulativeFlow(a, flowThreshold);
+					float maxCumulativeFlow = t.SampleCumulativeFlow(a, 1f);
 					if (t.connectedToConstantFlow) {
 						maxCumulativeFlow *= 1.5f;
 					}
@@ -1763,7 +1754,7 @@ public class Level : MonoBehaviour
 		bool change = false;
 
 		Tile playSoundTile = null;
-		Tile playSoundTile0 = null;
+		Tile bareRockSoundTile = null;
 
 		// Loop through all tiles.
 		foreach (Tile tile in validTiles)
@@ -1833,7 +1824,7 @@ public class Level : MonoBehaviour
 						if (tile.type == Tile.Type.Rock && !tile.mossy)
 						{
 							// Remember one bare rock tile and one other tile so we can play an absorb sound for each.
-							playSoundTile0 = tile;
+							bareRockSoundTile = tile;
 						}
 						else
 						{
@@ -1856,8 +1847,8 @@ public class Level : MonoBehaviour
 		if (playSoundTile != null)
 			GameEvents.puddleAbsorb.Trigger(playSoundTile, hexPillars[arrayIndex(playSoundTile.coordinate)].transform.position);
 
-		if (playSoundTile0 != null)
-			GameEvents.puddleAbsorb.Trigger(playSoundTile0, hexPillars[arrayIndex(playSoundTile0.coordinate)].transform.position);
+		if (bareRockSoundTile != null)
+			GameEvents.puddleAbsorb.Trigger(bareRockSoundTile, hexPillars[arrayIndex(bareRockSoundTile.coordinate)].transform.position);
 
 
 		return change;
@@ -2271,7 +2262,7 @@ public class Level : MonoBehaviour
 				float changeInHeight = Mathf.Max(0f, selectionPosition.y - hitPoint.y);
 				// The drag is damped by h / (h + 0.25) for a mouse, or h / (h + 0.5) for touch.
 				// For example, with h = 1 and a mouse, 80 % of the drag counts.
-				changeInHeight *= selectionHeight / (selectionHeight + (InputManager.instance.usingTouch ? 0.5f : wetnessWaitTime));
+				changeInHeight *= selectionHeight / (selectionHeight + (InputManager.instance.usingTouch ? 0.5f : 0.25f));
 				int hitHeight = Mathf.FloorToInt(changeInHeight / heightIncrement);
 				changeInHeight = Mathf.Min(changeInHeight, selectionHeight * heightIncrement);
 				hitHeight = Mathf.Min(hitHeight, selectionHeight);
@@ -2482,8 +2473,7 @@ public class Level : MonoBehaviour
 			return false;
 		}
 		HexPillar pillar = target.hexpillar;
-		IntVector2 gridPos = pillar.coordinate;
-		Tile tile = getTile(gridPos.x, gridPos.y);
+		Tile tile = getTile(pillar.coordinate);
 		if (!tile.interactable)
 		{
 			return false;
@@ -2594,10 +2584,10 @@ public class Level : MonoBehaviour
 		// Camera controls.
 		if (Input.GetKey(KeyCode.Equals)) {
 			// Zoom is kept within 1.0 to 1.5, changing at 0.25 per second.
-			data.zoom = Mathf.Min(1.5f, data.zoom + Time.deltaTime * wetnessWaitTime);
+			data.zoom = Mathf.Min(1.5f, data.zoom + Time.deltaTime * 0.25f);
 		}
 		if (Input.GetKey(KeyCode.Minus)) {
-			data.zoom = Mathf.Max(1.0f, data.zoom - Time.deltaTime * wetnessWaitTime);
+			data.zoom = Mathf.Max(1.0f, data.zoom - Time.deltaTime * 0.25f);
 		}
 		if (Input.GetKey(KeyCode.UpArrow)) {
 			data.offset.y -= Time.deltaTime;
@@ -2646,8 +2636,7 @@ public class Level : MonoBehaviour
 
 	private void UpdateEditorRaycastInfo()
 	{
-		Vector3 mousePos = Input.mousePosition;
-		Ray ray = Camera.main.ScreenPointToRay(mousePos);
+		Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 		RaycastHit hit;
 
 		editRaycastHit = Physics.Raycast(ray, out hit);
@@ -2662,10 +2651,10 @@ public class Level : MonoBehaviour
 			clickedTop = target.top;
 
 			// Compute the next tile over in the correct axis.
-			Vector3 clickNormal = clickWorldPos - clickedPillar.transform.position;
+			Vector3 clickOffset = clickWorldPos - clickedPillar.transform.position;
 			// Stepping 1.1 times the hit offset away from the pillar centre lands in the
 			// neighboring hex on the side that was clicked.
-			IntVector2 cardinalGridPos = worldToGridPos(clickedPillar.transform.position + clickNormal * 1.1f - transform.position);
+			IntVector2 cardinalGridPos = worldToGridPos(clickedPillar.transform.position + clickOffset * 1.1f - transform.position);
 			IntVector2 adjacentClickOffset = cardinalGridPos - clickedPillar.coordinate;
 			clickedAxis = offsetToAxis(adjacentClickOffset);
 			adjacentTileToClicked = tiles[arrayIndex(cardinalGridPos)];
@@ -2685,8 +2674,7 @@ public class Level : MonoBehaviour
 		{
 			selectionMarker.gameObject.SetActive(false);
 		}
-		Vector3 mousePos = Input.mousePosition;
-		Ray ray = Camera.main.ScreenPointToRay(mousePos);
+		Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 
 		switch (manipulateState)
 		{
