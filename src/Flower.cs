@@ -430,13 +430,13 @@ public class Flower : MonoBehaviour {
             float segmentHeight;
 
             if (segment < 4) {
-                segmentHeight = data.stemCurve1.length / (float)numCurveSegments;
+                segmentHeight = data.stemCurve1.length / numCurveSegments;
             } else if (segment == 4) {
-                segmentHeight = Mathf.Lerp(data.stemCurve1.length, data.stemCurve2.length, 0.33f) / (float)numCurveSegments;
+                segmentHeight = Mathf.Lerp(data.stemCurve1.length, data.stemCurve2.length, 0.33f) / numCurveSegments;
             } else if (segment == 5) {
-                segmentHeight = Mathf.Lerp(data.stemCurve1.length, data.stemCurve2.length, 0.66f) / (float)numCurveSegments;
+                segmentHeight = Mathf.Lerp(data.stemCurve1.length, data.stemCurve2.length, 0.66f) / numCurveSegments;
             } else {
-                segmentHeight = data.stemCurve2.length / (float)numCurveSegments;
+                segmentHeight = data.stemCurve2.length / numCurveSegments;
             }
 
             currentHeight += segmentHeight;
@@ -504,22 +504,20 @@ public class Flower : MonoBehaviour {
             (Mathf.Lerp(100, 180, Mathf.Clamp01(data.stemCurve1.length / 0.5f)) 
             - (data.stemCurve1.leftRightCurve + data.stemCurve2.leftRightCurve + stemCurveModifier + stemTopCurveModifier))
             * stemTopDroopModifier;
-        float sceneryAnimationModifier = stemCurveScaleModifier + 1;
+        float stemCurveScale = stemCurveScaleModifier + 1;
         float topExtraCurl = stemTopCurveModifier * Mathf.Clamp01(data.stemCurve1.length / 0.4f);
         // Gust is split between the two curves in proportion to their lengths.
-        float forwardBackCurve1 = (data.stemCurve1.forwardBackCurve + (gust.y * stemRatio1)) * sceneryAnimationModifier;
-        float forwardBackCurve2 = (data.stemCurve2.forwardBackCurve + (gust.y * stemRatio2)) * sceneryAnimationModifier;
-        float leftRightCurve1 = (data.stemCurve1.leftRightCurve + (gust.x * stemRatio1)) * sceneryAnimationModifier + stemCurveModifier;
-        float leftRightCurve2 = (data.stemCurve2.leftRightCurve + (gust.x * stemRatio2)) * sceneryAnimationModifier + topExtraCurl + topDroopBonus;
+        float forwardBackCurve1 = (data.stemCurve1.forwardBackCurve + (gust.y * stemRatio1)) * stemCurveScale;
+        float forwardBackCurve2 = (data.stemCurve2.forwardBackCurve + (gust.y * stemRatio2)) * stemCurveScale;
+        float leftRightCurve1 = (data.stemCurve1.leftRightCurve + (gust.x * stemRatio1)) * stemCurveScale + stemCurveModifier;
+        float leftRightCurve2 = (data.stemCurve2.leftRightCurve + (gust.x * stemRatio2)) * stemCurveScale + topExtraCurl + topDroopBonus;
         float length1 = data.stemCurve1.length * (1 + stemLengthModifier);
         float length2 = data.stemCurve2.length * (1 + stemLengthModifier);
 
-        Matrix4x4 matrix;
-
-        matrix = getMatrix(length1, forwardBackCurve1, leftRightCurve1);
-        Matrix4x4 matrix2 = getMatrix(Mathf.Lerp(length1, length2, 0.33f), Mathf.Lerp(forwardBackCurve1, forwardBackCurve2, 0.33f), Mathf.Lerp(leftRightCurve1, leftRightCurve2, 0.33f) );
-        Matrix4x4 matrix3 = getMatrix(Mathf.Lerp(length1, length2, 0.66f), Mathf.Lerp(forwardBackCurve1, forwardBackCurve2, 0.66f), Mathf.Lerp(leftRightCurve1, leftRightCurve2, 0.66f) );
-        Matrix4x4 matrix4 = getMatrix(length2, forwardBackCurve2, leftRightCurve2);
+        Matrix4x4 curve1Matrix = getMatrix(length1, forwardBackCurve1, leftRightCurve1);
+        Matrix4x4 lowerBlendMatrix = getMatrix(Mathf.Lerp(length1, length2, 0.33f), Mathf.Lerp(forwardBackCurve1, forwardBackCurve2, 0.33f), Mathf.Lerp(leftRightCurve1, leftRightCurve2, 0.33f) );
+        Matrix4x4 upperBlendMatrix = getMatrix(Mathf.Lerp(length1, length2, 0.66f), Mathf.Lerp(forwardBackCurve1, forwardBackCurve2, 0.66f), Mathf.Lerp(leftRightCurve1, leftRightCurve2, 0.66f) );
+        Matrix4x4 curve2Matrix = getMatrix(length2, forwardBackCurve2, leftRightCurve2);
 
 
         Matrix4x4 m = Matrix4x4.identity;
@@ -530,19 +528,19 @@ public class Flower : MonoBehaviour {
             stemTransforms[i] = m;
 
             if (i < 4) {
-                m *= matrix;
+                m *= curve1Matrix;
             } else if (i == 4) {
-                m *= matrix2;
+                m *= lowerBlendMatrix;
             } else if (i == 5) {
-                m *= matrix3;
+                m *= upperBlendMatrix;
             } else {
-                m *= matrix4;
+                m *= curve2Matrix;
             }
         }
         
         // A weighted average of the curls, with curl1 weighted 3, curl2 2, curl3 1. Petal curl
         // slider travel is scaled by 1 - that, so already curled petals move less.
-        float petalRange = (
+        float averagePetalCurl = (
             data.petalGrowthPattern.curl1 +
             data.petalGrowthPattern.curl1 +
             data.petalGrowthPattern.curl1 +
@@ -550,7 +548,7 @@ public class Flower : MonoBehaviour {
             data.petalGrowthPattern.curl2 +
             data.petalGrowthPattern.curl3
                 ) / 6;
-        float petalCurlScale = 1 - petalRange;
+        float petalCurlScale = 1 - averagePetalCurl;
 
 
         meshRenderer.material.SetMatrixArray("_StemTransforms", stemTransforms);
@@ -583,16 +581,14 @@ public class Flower : MonoBehaviour {
         meshRenderer.material.SetVector("_DetailWind", detail);
 
         // For 0.25 s after an undo the animator runs 8× faster, snapping to the restored state.
-        bool modifiedThisFrame = Time.time - LevelManager.Instance.lastUndoTime < 0.25f;
-        animator.speed = modifiedThisFrame ? 8 : 1;
+        bool undoing = Time.time - LevelManager.Instance.lastUndoTime < 0.25f;
+        animator.speed = undoing ? 8 : 1;
     }
 
     private Matrix4x4 getMatrix(float length, float forwardBackCurve, float leftRightCurve) {
-        Matrix4x4 m1 = Matrix4x4.Translate(new Vector3(0, length / 5f, 0));
-
         // One fifth of a curve's length and bend per segment, so five segments of one curve add up
         // to the full length and angle.
-        return Matrix4x4.Rotate(Quaternion.Euler(forwardBackCurve / 5f, 0, -leftRightCurve / 5f)) * m1;
+        return Matrix4x4.Rotate(Quaternion.Euler(forwardBackCurve / numCurveSegments, 0, -leftRightCurve / numCurveSegments)) * Matrix4x4.Translate(new Vector3(0, length / numCurveSegments, 0));
     }
 
     bool mossy;
@@ -604,12 +600,12 @@ public class Flower : MonoBehaviour {
     /// pick a starting pose.
     /// </summary>
     public Flower Create(FlowerData data, Transform parent, bool startGrown, bool startDead, bool hasBulb = true) {
-        Flower obj = Instantiate(this, parent);
-        obj.data = data;
-        obj.startGrown = startGrown;
-        obj.startDead = startDead;
-        obj.hasBulb = hasBulb;
-        return obj;
+        Flower flower = Instantiate(this, parent);
+        flower.data = data;
+        flower.startGrown = startGrown;
+        flower.startDead = startDead;
+        flower.hasBulb = hasBulb;
+        return flower;
     }
 }
 
@@ -793,8 +789,7 @@ public class FlowerGlobalData : ScriptableObject {
 
     void OnValidate() {
         // Editing the shared asset regenerates every flower in the open scenes.
-        Flower[] flowers = FindObjectsOfType<Flower>();
-        foreach (Flower flower in flowers) {
+        foreach (Flower flower in FindObjectsOfType<Flower>()) {
             flower.generate();
         }
     }
