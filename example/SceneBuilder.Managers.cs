@@ -24,6 +24,6 @@ public partial class SceneBuilder
         levelManager.flowerPrefab = flowerPrefab;
         levelManager.rockGrassPrefab = rockGrassPrefab;
         levelManager.rockGrassSunnyPrefab = rockGrassSunnyPrefab;
-        levelManager.dirstGrassPrefab = dirtGrassPrefab;
+        levelManager.dirtGrassPrefab = dirtGrassPrefab;
     }
 }

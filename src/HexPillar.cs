@@ -365,7 +365,7 @@ public class HexPillar : MonoBehaviour
 		
 		if(tile.mossy && grass == null)
 		{
-			Grass grassPrefab = tile.type == Tile.Type.Rock ? LevelManager.Instance.rockGrassPrefab : LevelManager.Instance.dirstGrassPrefab;
+			Grass grassPrefab = tile.type == Tile.Type.Rock ? LevelManager.Instance.rockGrassPrefab : LevelManager.Instance.dirtGrassPrefab;
 			grassPrefab = tile.sunny ? LevelManager.Instance.rockGrassSunnyPrefab : grassPrefab;
 			grass = grassPrefab.Create(this, firstRefresh);
 		}

@@ -24,7 +24,7 @@ public class LevelManager : MonoBehaviour
     public Flower flowerPrefab;
     public Grass rockGrassPrefab;
     public Grass rockGrassSunnyPrefab;
-    public Grass dirstGrassPrefab;
+    public Grass dirtGrassPrefab;
 
     public LevelMetadataList metadata;
 

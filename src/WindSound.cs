@@ -12,7 +12,7 @@ public class WindSound : SoundCollection
 
     public float fadeTime;
 
-    public float camerMovementIntensityModifier;
+    public float cameraMovementIntensityModifier;
     public float cameraMovementSpeedModifier;
 
     private float timePlayed;
@@ -67,7 +67,7 @@ public class WindSound : SoundCollection
         float x2 = 1 + a2 - highest;
 
         // add additional wind volume based on camera vertical velocity
-        float yIntensity = 1 - camerMovementIntensityModifier * HexFallsCamera.Instance.yVelocity;
+        float yIntensity = 1 - cameraMovementIntensityModifier * HexFallsCamera.Instance.yVelocity;
 
         if (LevelManager.Instance.paused)
             yIntensity = 1;
