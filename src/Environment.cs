@@ -125,7 +125,7 @@ public class Environment : MonoBehaviour {
         if (startupFrames >= 0)
             t += Time.deltaTime;
 
-        var burnTopColor = tintColor;
+        var tint = tintColor;
         var burnTop = burnColorTop;
         var burnBottom = burnColorBottom;
 
@@ -137,38 +137,38 @@ public class Environment : MonoBehaviour {
             // Fade in over the first 1.5 seconds: tint scales from black to full and the burn
             // colours move from white to their set values. At t = 0.75 the tint is at half.
             if (t < 1.5f) {
-                float time = Mathf.Clamp01(t / 1.5f);
-                burnTopColor *= time;
-                burnTopColor.a = 1f;
-                burnTop = Color.Lerp(Color.white, burnColorTop, time);
-                burnBottom = Color.Lerp(Color.white, burnColorBottom, time);
+                float fade = Mathf.Clamp01(t / 1.5f);
+                tint *= fade;
+                tint.a = 1f;
+                burnTop = Color.Lerp(Color.white, burnColorTop, fade);
+                burnBottom = Color.Lerp(Color.white, burnColorBottom, fade);
             } else if (fadingOut) {
                 // The fade only holds while the last level is on; at any other level it stops
                 // after this frame.
                 if (!LevelManager.Instance.onLastLevel)
                     fadingOut = false;
-                float time = Mathf.Sqrt(Mathf.Clamp01((t - fadeTime) / 5f));
-                time = 1f - time;
-                burnTopColor *= time;
-                burnTopColor.a = 1f;
-                burnTop = Color.Lerp(Color.white, burnColorTop, time);
-                burnBottom = Color.Lerp(Color.white, burnColorBottom, time);
+                float fade = Mathf.Sqrt(Mathf.Clamp01((t - fadeTime) / 5f));
+                fade = 1f - fade;
+                tint *= fade;
+                tint.a = 1f;
+                burnTop = Color.Lerp(Color.white, burnColorTop, fade);
+                burnBottom = Color.Lerp(Color.white, burnColorBottom, fade);
             }
 
-            int lastLevelIndex = LevelManager.Instance.currentLevelIndex;
+            int currentLevelIndex = LevelManager.Instance.currentLevelIndex;
             // After a level is complete the next level counts as the one being headed to, so
             // earlySong can switch to the next track early.
-            int desiredLevelIndex = LevelManager.Instance.currentLevel.complete ? lastLevelIndex + 1 : lastLevelIndex;
+            int desiredLevelIndex = LevelManager.Instance.currentLevel.complete ? currentLevelIndex + 1 : currentLevelIndex;
             
             // song becomes the first band whose change index is still above the current level.
             // earlySong is the same band, or the next one once the destination reaches that index.
             // With indices {5, 12}, current level 4 and complete: song = 0, earlySong = 1. Past
             // every index, both keep their old values.
             for (int i = 0; i < songChangeLevelIndices.Length; i++) {
-                int l = songChangeLevelIndices[i];
-                if (lastLevelIndex < l) {
+                int changeIndex = songChangeLevelIndices[i];
+                if (currentLevelIndex < changeIndex) {
                     song = i;
-                    if (desiredLevelIndex < l) {
+                    if (desiredLevelIndex < changeIndex) {
                         earlySong = i;
                         break;
                     } else {
@@ -179,19 +179,17 @@ public class Environment : MonoBehaviour {
             }
             // Each level sits 26.25 world units above the last. This is how far the camera is from
             // the current level's height, which drives the cloud parallax.
-            float backgroundHeight = LevelManager.Instance.currentLevelIndex * 26.25f - HexFallsCamera.Instance.rootTransform.position.y;
+            float backgroundHeight = LevelManager.Instance.currentLevelIndex * HexFallsCamera.transitionMoveDistance - HexFallsCamera.Instance.rootTransform.position.y;
             // Z of the world back direction seen in backgroundRoot's local space, so cloud
             // scrolling follows how the background is tilted.
             float backgroundZ = (Quaternion.Inverse(backgroundRoot.rotation) * Vector3.back).z;
-            float cloudZ = backgroundZ * backgroundHeight * backgroundCloudParallax;
-            backgroundCloudPos.x += cloudZ;
-            float clouds = LevelManager.Instance.currentLevelIndex * 26.25f;
-            cloudPos.x += clouds * backgroundZ;
+            backgroundCloudPos.x += backgroundZ * backgroundHeight * backgroundCloudParallax;
+            cloudPos.x += LevelManager.Instance.currentLevelIndex * HexFallsCamera.transitionMoveDistance * backgroundZ;
 
             float timelineLength = timeline.GetCurrentAnimatorStateInfo(0).length;
             // Timeline position in levels, divided by 60, so the Environment clip spans 60 levels.
             // Being half a level below level 10 gives (10.5)/60.
-            float mappedFloor = (LevelManager.Instance.currentLevelIndex - HexFallsCamera.Instance.rootTransform.position.y / 26.25f) / 60f;
+            float mappedFloor = (LevelManager.Instance.currentLevelIndex - HexFallsCamera.Instance.rootTransform.position.y / HexFallsCamera.transitionMoveDistance) / 60f;
 
             // Jumps of more than one level, the level select and editor mode snap the timeline and
             // the rain straight away. Smaller moves ease over changeTime.
@@ -229,7 +227,7 @@ public class Environment : MonoBehaviour {
         // The shaders get the burn colours inverted, as white minus the colour, in linear space.
         Shader.SetGlobalColor("_BurnColorTop", (Color.white - burnTop).linear);
         Shader.SetGlobalColor("_BurnColorBottom", (Color.white - burnBottom).linear);
-        Shader.SetGlobalVector("_TintColor", burnTopColor.linear * exposure);
+        Shader.SetGlobalVector("_TintColor", tint.linear * exposure);
         Shader.SetGlobalFloat("_BloomIntensity", bloomIntensity);
         Shader.SetGlobalTexture("_FogTexture", fogTexture);
 
@@ -277,17 +275,17 @@ public class Environment : MonoBehaviour {
         // instead. This reads index - 1, so it needs the current index to be at least 1.
         if (Title.Instance.show) {
             if (currentLevelData.weather == LevelData.Weather.HeavyRain) {
-                LevelData nextLevelData = LevelManager.Instance.levels[LevelManager.Instance.currentLevelIndex - 1];
-                if (nextLevelData.weather == LevelData.Weather.Clear)
-                    currentLevelData = nextLevelData;
+                LevelData previousLevelData = LevelManager.Instance.levels[LevelManager.Instance.currentLevelIndex - 1];
+                if (previousLevelData.weather == LevelData.Weather.Clear)
+                    currentLevelData = previousLevelData;
             }
         }
         if (LevelSelect.Instance.showing) {
             currentLevelData = LevelManager.Instance.levels[LevelSelect.Instance.selectedIndex];
             if (currentLevelData.weather == LevelData.Weather.HeavyRain) {
-                LevelData nextLevelData = LevelManager.Instance.levels[LevelSelect.Instance.selectedIndex - 1];
-                if (nextLevelData.weather == LevelData.Weather.Clear)
-                    currentLevelData = nextLevelData;
+                LevelData previousLevelData = LevelManager.Instance.levels[LevelSelect.Instance.selectedIndex - 1];
+                if (previousLevelData.weather == LevelData.Weather.Clear)
+                    currentLevelData = previousLevelData;
             }
             // Previewing in the level select never ramps; the weather always snaps.
             instant = true;
@@ -419,15 +417,15 @@ public class Wind {
         float x = 0f;
         float y = 0f;
         float s = scale;
-        float i = gustMultiply && !overrideGust ? gust : 1f;
+        float amplitude = gustMultiply && !overrideGust ? gust : 1f;
         for (int o = 0; o < octaves; o++) {
             samplePosition /= s;
             // Each octave and each axis gets its own Perlin row, shifted by 10000 per octave and
             // 5000 between x and y.
-            x += i * Mathf.PerlinNoise(samplePosition.x + (10000 * o) + sampleOffset, samplePosition.y);
-            y += i * Mathf.PerlinNoise(samplePosition.x + (10000 * o) + 5000 + sampleOffset, samplePosition.y);
+            x += amplitude * Mathf.PerlinNoise(samplePosition.x + (10000 * o) + sampleOffset, samplePosition.y);
+            y += amplitude * Mathf.PerlinNoise(samplePosition.x + (10000 * o) + 5000 + sampleOffset, samplePosition.y);
             s *= 0.5f;
-            i *= octaveIntensity;
+            amplitude *= octaveIntensity;
         }
         return new Vector2(x, y);
     }

@@ -84,7 +84,7 @@ public class HexFallsCamera : MonoBehaviour {
         if(LevelManager.Instance.onLastLevel) {
             camera.orthographic = false;
             camera.nearClipPlane = perspectiveNear;
-            pos.z = -Mathf.Lerp(perspectiveDistance, perspectiveDistance, cutsceneZoomOut);
+            pos.z = -Mathf.Lerp(perspectiveDistance, perspectiveMaxDistance, cutsceneZoomOut);
         } else {
             camera.orthographic = true;
             camera.nearClipPlane = orthoNear;
@@ -361,8 +361,8 @@ public class HexFallsCamera : MonoBehaviour {
             Shader.SetGlobalVector("_CameraPosition", depthShadowsCamera.transform.position);
 
             if (shouldMaskDepthShadows) {
-                Matrix4x4 transform = DepthShadowsMask.Instance.GetWorldMatrix();
-                Matrix4x4 mvpMatrix = GL.GetGPUProjectionMatrix(camera.projectionMatrix, true) * camera.worldToCameraMatrix * transform;
+                Matrix4x4 maskWorldMatrix = DepthShadowsMask.Instance.GetWorldMatrix();
+                Matrix4x4 mvpMatrix = GL.GetGPUProjectionMatrix(camera.projectionMatrix, true) * camera.worldToCameraMatrix * maskWorldMatrix;
                 Shader.SetGlobalMatrix("_ShadowMaskTransform", mvpMatrix);
                 Shader.SetGlobalFloat("_UseShadowMask", 1);
                 depthShadowsCamera.clearFlags = CameraClearFlags.Depth;
@@ -416,7 +416,7 @@ public class HexFallsCamera : MonoBehaviour {
 
 
         // Blur only when squared speed is at least 0.25, and never during a cutscene.
-        if (velocity.sqrMagnitude < transitionMaxSmoothTime || cutsceneOffset != 0) {
+        if (velocity.sqrMagnitude < 0.25f || cutsceneOffset != 0) {
             postProcessing.motionBlurEnabled = false;
         } else {
             postProcessing.motionBlurEnabled = true;

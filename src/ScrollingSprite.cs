@@ -17,14 +17,14 @@ public class ScrollingBackground : MonoBehaviour {
         HexFallsCamera.postCameraUpdate -= postCameraUpdate;
     }
     void postCameraUpdate() {
-        float y1 = LevelManager.Instance.currentLevelIndex * 26.25f;
+        float levelY = LevelManager.Instance.currentLevelIndex * HexFallsCamera.transitionMoveDistance;
         Vector2 cameraPosition = HexFallsCamera.Instance.rootTransform.position;
         Vector3 pos = transform.localPosition;
         pos.x = cameraPosition.x;
         pos.y = cameraPosition.y;
         // With parallax 0.5, being 10 units below the level height pushes the layer 5 units
         // deeper.
-        pos.z = startingZ + (y1 - cameraPosition.y) * parallax;
+        pos.z = startingZ + (levelY - cameraPosition.y) * parallax;
         transform.localPosition = pos;
     }
 }
@@ -61,10 +61,10 @@ public class ScrollingSprite : MonoBehaviour {
             while (xPos < minX)
                 xPos += maxX - minX;
         }
-        float y1 = LevelManager.Instance.currentLevelIndex * 26.25f;
+        float levelY = LevelManager.Instance.currentLevelIndex * HexFallsCamera.transitionMoveDistance;
         Vector2 cameraPosition = HexFallsCamera.Instance.rootTransform.position;
         float cameraX = HexFallsCamera.Instance.transform.localPosition.x;
-        pos.z = startingZ + (y1 - cameraPosition.y) * parallax;
+        pos.z = startingZ + (levelY - cameraPosition.y) * parallax;
         pos.x = xPos - (cameraPosition.x * parallax + cameraX);
         if (maxZ > minZ) {
             // Wrapping z also shifts startingZ, so the wrapped depth is kept on the next frame and

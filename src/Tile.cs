@@ -91,7 +91,7 @@ public class Tile
 
             waterfallBuffers[i] = new RingBuffer(57);
 
-            flowAccumulators[i] = new float[10];
+            flowAccumulators[i] = new float[Level.waterFlowFrames];
         }
     }
 
@@ -245,7 +245,7 @@ public class Tile
     /// </summary>
     public float SampleCumulativeFlow(int axis, float normalizedTime)
     {
-        int timeIndex = Mathf.RoundToInt(normalizedTime * 10);
+        int timeIndex = Mathf.RoundToInt(normalizedTime * Level.waterFlowFrames);
 
         if (timeIndex == 0) return 0;
 
