@@ -33,7 +33,7 @@ public class AchievementManager : MonoBehaviour
 	{
 		// Progress is a percentage; 100 unlocks the achievement.
 		if (this.initialized)
-			Social.ReportProgress(id.ToString(), (double) value, null);
+			Social.ReportProgress(id.ToString(), value, null);
 	}
 
 	public static AchievementManager Instance;

@@ -30,7 +30,7 @@ public class AudioManager : MonoBehaviour
 	/// </summary>
 	public void SyncAudioFixedTime()
 	{
-		this.syncedGameTime = (double)Time.fixedTime;
+		this.syncedGameTime = Time.fixedTime;
 		this.syncedDspTime = AudioSettings.dspTime;
 	}
 
@@ -77,8 +77,7 @@ public class AudioManager : MonoBehaviour
 	{
 		// Game-time offset carried onto the DSP clock, e.g. synced 10.0/100.0, time 10.5, delay
 		// 0.2 gives 100.7.
-		double num = this.syncedDspTime + ((double)(time + this.mossGrowSound.delay) - this.syncedGameTime);
-		this.mossGrowSound.Play(pos, 1f, true, num);
+		this.mossGrowSound.Play(pos, 1f, true, this.syncedDspTime + (time + this.mossGrowSound.delay - this.syncedGameTime));
 	}
 
 	private void FlowerGrow(Tile tile, Vector3 pos)
@@ -128,16 +127,16 @@ public class AudioManager : MonoBehaviour
 	{
 		// 0 dB means on and -80 dB means muted; the mixer is written only on change, so while a
 		// setting stays on the asset's own level is kept.
-		float num = (SettingsManager.Instance.GetInt(SettingsManager.SaveKey.Sound, 1) != 0) ? 0f : -80f;
-		float num2 = (SettingsManager.Instance.GetInt(SettingsManager.SaveKey.Music, 1) != 0) ? 0f : -80f;
-		if (num != this.soundEffectVolume)
+		float newSoundEffectVolume = (SettingsManager.Instance.GetInt(SettingsManager.SaveKey.Sound, 1) != 0) ? 0f : -80f;
+		float newMusicVolume = (SettingsManager.Instance.GetInt(SettingsManager.SaveKey.Music, 1) != 0) ? 0f : -80f;
+		if (newSoundEffectVolume != this.soundEffectVolume)
 		{
-			this.soundEffectVolume = num;
+			this.soundEffectVolume = newSoundEffectVolume;
 			this.mixer.SetFloat("SoundEffectVolume", this.soundEffectVolume);
 		}
-		if (num2 != this.musicVolume)
+		if (newMusicVolume != this.musicVolume)
 		{
-			this.musicVolume = num2;
+			this.musicVolume = newMusicVolume;
 			this.mixer.SetFloat("MusicVolume", this.musicVolume);
 			// The music setting also governs the flourish and premastered groups.
 			this.mixer.SetFloat("FlourishVolume", this.musicVolume);

@@ -10,7 +10,6 @@ public class Cloud : ScrollingSprite
     {
         base.postCameraUpdate();
 
-        Color c = Environment.Instance.GetFogColour(transform.position);
-        spriteRenderer.color = c;
+        spriteRenderer.color = Environment.Instance.GetFogColour(transform.position);
     }
 }

@@ -25,7 +25,7 @@ public class CutsceneEntity : MonoBehaviour
 
     public float wetnessThreshold;
 
-    public Vector3 screenPos;
+    public Vector3 cameraPosition;
     public Transform cameraTransform;
 
     protected bool slowGrow;
@@ -74,7 +74,7 @@ public class CutsceneEntity : MonoBehaviour
 
         Vector3 screenPoint = HexFallsCamera.Instance.camera.WorldToViewportPoint(transform.position);
 
-        screenPos = HexFallsCamera.Instance.transform.position;
+        cameraPosition = HexFallsCamera.Instance.transform.position;
         cameraTransform = HexFallsCamera.Instance.transform;
 
         // Only the viewport rectangle is tested; depth is ignored.

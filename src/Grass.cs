@@ -89,9 +89,9 @@ public class Grass : MonoBehaviour {
         meshRenderer.material.SetFloat("_CurlModifier", curlModifier);
         meshRenderer.material.SetFloat("_WetSpotRadius", wetSpotRadius);
         meshRenderer.material.SetColor("_WetSpotColor", wetSpotColor);
-        Vector2 wind1 = Environment.Instance.gustWind.sample(transform.position, 0.25f);
-        meshRenderer.material.SetVector("_Wind1", wind1 + Environment.Instance.detailWind.sample(transform.position, 1.33f));
-        meshRenderer.material.SetVector("_Wind2", wind1 + Environment.Instance.detailWind2.sample(transform.position, 1.33f));
+        Vector2 gust = Environment.Instance.gustWind.sample(transform.position, 0.25f);
+        meshRenderer.material.SetVector("_Wind1", gust + Environment.Instance.detailWind.sample(transform.position, 1.33f));
+        meshRenderer.material.SetVector("_Wind2", gust + Environment.Instance.detailWind2.sample(transform.position, 1.33f));
     }
 
     void generate() {
@@ -145,8 +145,8 @@ public class Grass : MonoBehaviour {
     void generateClump(Vector3 pos, List<Vector3> vertices, List<Vector3> normals, List<Vector4> info, List<int> indices, ref int currentIndex) {
         int bladeCount = clumpBladeCount.Random();
         for (int i = 0; i < bladeCount; i++) {
-            Vector2 ellipse = Random.insideUnitCircle * clumpDistance;
-            generateBlade(new Vector3(pos.x + ellipse.x, pos.y, pos.z + ellipse.y), vertices, normals, info, indices, ref currentIndex);
+            Vector2 offset = Random.insideUnitCircle * clumpDistance;
+            generateBlade(new Vector3(pos.x + offset.x, pos.y, pos.z + offset.y), vertices, normals, info, indices, ref currentIndex);
         }
     }
     void generateBlade(Vector3 pos, List<Vector3> vertices, List<Vector3> normals, List<Vector4> info, List<int> indices, ref int currentIndex) {
@@ -155,7 +155,7 @@ public class Grass : MonoBehaviour {
         // height), w is a random animation phase.
         Vector3 normal = MathUtils.angleToDirection(bladeAngle.Random() * Mathf.Deg2Rad);
         // The width runs perpendicular to the facing direction on the ground plane.
-        Vector3 position = new Vector3(normal.z, 0f, -normal.x) * bladeWidth.Random();
+        Vector3 widthOffset = new Vector3(normal.z, 0f, -normal.x) * bladeWidth.Random();
         Vector2 curl = new Vector2(
             bladeCurlX.Random(),
             bladeCurlY.Random()
@@ -163,10 +163,10 @@ public class Grass : MonoBehaviour {
         float length = bladeLength.Random();
         float animation = Random.value;
 
-        vertices.Add(pos - position);
-        vertices.Add(pos + position);
-        vertices.Add(pos - position * 0.75f + new Vector3(0f, length / 2f, 0f));
-        vertices.Add(pos + position * 0.75f + new Vector3(0f, length / 2f, 0f));
+        vertices.Add(pos - widthOffset);
+        vertices.Add(pos + widthOffset);
+        vertices.Add(pos - widthOffset * 0.75f + new Vector3(0f, length / 2f, 0f));
+        vertices.Add(pos + widthOffset * 0.75f + new Vector3(0f, length / 2f, 0f));
         vertices.Add(pos + new Vector3(0f, length, 0f));
         normals.Add(normal);
         normals.Add(normal);

@@ -21,8 +21,8 @@ public class Leaves : MonoBehaviour {
     public int numLeaves = 100;
 
     void Update() {
-        Vector2 wind1 = Environment.Instance.gustWind.sample(transform.position, 0.1f);
-        meshRenderer.material.SetVector("_Wind1", wind1 + Environment.Instance.detailWind.sample(transform.position, 0.1f, true));
-        meshRenderer.material.SetVector("_Wind2", wind1 + Environment.Instance.detailWind2.sample(transform.position, 0.1f, true));
+        Vector2 gust = Environment.Instance.gustWind.sample(transform.position, 0.1f);
+        meshRenderer.material.SetVector("_Wind1", gust + Environment.Instance.detailWind.sample(transform.position, 0.1f, true));
+        meshRenderer.material.SetVector("_Wind2", gust + Environment.Instance.detailWind2.sample(transform.position, 0.1f, true));
     }
 }

@@ -16,26 +16,26 @@ public class RainSound : SoundCollection
 				// Starting silent makes each new rain start fade in.
 				audioSource.volume = 0f;
 			}
-			float num = this.volume * Environment.Instance.currentRainLevel;
-			if (audioSource.volume < num)
+			float targetVolume = this.volume * Environment.Instance.currentRainLevel;
+			if (audioSource.volume < targetVolume)
 			{
 				// Rises by volume/fadeInTime per second, capped at the target: volume 0.8 with
 				// fadeInTime 1 reaches 0.8 after 1 s. A volume above a lowered target is not
 				// reduced while rain continues.
-				audioSource.volume = Mathf.Min(num, audioSource.volume + this.volume * Time.unscaledDeltaTime / this.fadeInTime);
+				audioSource.volume = Mathf.Min(targetVolume, audioSource.volume + this.volume * Time.unscaledDeltaTime / this.fadeInTime);
 				return;
 			}
 		}
 		else if (audioSource.isPlaying)
 		{
-			float num2 = audioSource.volume - this.volume * Time.unscaledDeltaTime / this.fadeOutTime;
+			float fadedVolume = audioSource.volume - this.volume * Time.unscaledDeltaTime / this.fadeOutTime;
 			// Stops the source as soon as the next step would reach zero.
-			if (num2 <= 0f)
+			if (fadedVolume <= 0f)
 			{
 				this.Stop();
 				return;
 			}
-			audioSource.volume = num2;
+			audioSource.volume = fadedVolume;
 		}
 	}
 

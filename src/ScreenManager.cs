@@ -39,8 +39,6 @@ public class ScreenManager : MonoBehaviour {
         if (!LevelManager.Instance.editorMode && (currentScreen.id == UiScreen.Id.EditorTools || currentScreen.id == UiScreen.Id.EditorLevelSelect))
             SetScreen(UiScreen.Id.HUD);
 
-        float screenAspect = HexFallsCamera.Instance.camera.aspect;
-
         Rect safeArea = Screen.safeArea;
 
         // only update if it has changed

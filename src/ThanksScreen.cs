@@ -21,12 +21,12 @@ public class ThanksScreen : MonoBehaviour {
 
     private void LateUpdate() {
 
-        Vector3 playerPosInCanvasSpace = MathUtils.worldToCanvasSpace(new Vector3(0, 0, 0));
+        Vector3 originInCanvasSpace = MathUtils.worldToCanvasSpace(new Vector3(0, 0, 0));
         Vector3 cameraPosInCanvasSpace = MathUtils.worldToCanvasSpace(new Vector3(0, HexFallsCamera.Instance.rootTransform.position.y, 0));
         Vector3 position = rect.anchoredPosition3D;
         // Offsets by the camera's canvas-space height relative to world origin, scaled by 1.5 so
         // the panel moves faster than the scene.
-        position.y = startingY - (cameraPosInCanvasSpace - playerPosInCanvasSpace).y * 1.5f;
+        position.y = startingY - (cameraPosInCanvasSpace - originInCanvasSpace).y * 1.5f;
         rect.anchoredPosition3D = position;
 
     }
