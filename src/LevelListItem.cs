@@ -93,11 +93,11 @@ public class LevelListItem : MonoBehaviour {
             foreach(var child in children) {
                 // The placeholder goes above or below whichever child edge is nearest the cursor,
                 // using a fixed 200-unit height.
-                float topDist = child.transform.position.y + height*.5f;
-                float bottomDist = child.transform.position.y - height*.5f;
+                float topY = child.transform.position.y + height*.5f;
+                float bottomY = child.transform.position.y - height*.5f;
                 
-                float distanceTop = Mathf.Abs(topDist - transform.position.y);
-                float distanceBottom = Mathf.Abs(bottomDist - transform.position.y);
+                float distanceTop = Mathf.Abs(topY - transform.position.y);
+                float distanceBottom = Mathf.Abs(bottomY - transform.position.y);
 
                 if(distanceTop < siblingDistance) {
                     moveSiblingIndex = siblingIndex;

@@ -6,10 +6,7 @@ using UnityEngine;
 /// </summary>
 public static class MeshGeneration {
 
-    /// <summary>
-    /// Same hex circumradius as MathUtils.hexRadius.
-    /// </summary>
-    static float radius = 0.5f / Mathf.Cos(0.5f * (2 * Mathf.PI / 6));
+    static float radius = MathUtils.hexRadius;
 
     const float innerBevelWidth = 0.0175f;
     const float selectionOutlineWidth = 0.05f;
@@ -48,8 +45,7 @@ public static class MeshGeneration {
     }
 
     static Vector3 getVertex(float angle) {
-        var direction = getDirection(angle);
-        return direction * radius;
+        return getDirection(angle) * radius;
     }
 
     /// <summary>
@@ -94,21 +90,20 @@ public static class MeshGeneration {
     }
 
     static Vector3 getInnerVertex(float angle) {
-        var v = getVertex(angle) - getLineOffset(angle) * innerBevelWidth; ;
+        var v = getVertex(angle) - getLineOffset(angle) * innerBevelWidth;
         v.y += bevelHeight;
         return v;
     }
 
     static Vector3 getSelectionInnerVertex(float angle) {
-        var v = getVertex(angle) - getLineOffset(angle) * (innerBevelWidth + selectionOutlineWidth);
-        return v;
+        return getVertex(angle) - getLineOffset(angle) * (innerBevelWidth + selectionOutlineWidth);
     }
 
     static Vector3 getSideOutlineVertex(float angle, float nextAngle, float width) {
         var point = getVertex(angle);
-        var normal = (getVertex(nextAngle) - point).normalized;
+        var edgeDirection = (getVertex(nextAngle) - point).normalized;
 
-        return point + normal * width;
+        return point + edgeDirection * width;
     }
 
     /// <summary>

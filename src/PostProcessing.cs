@@ -56,7 +56,7 @@ public class PostProcessing : MonoBehaviour
             needsViewportPatch = true;
 
 
-        RenderTexture rtBlur = RenderTexture.GetTemporary((int)rtW2,(int)rtH_Blur, 0, source.format);
+        RenderTexture rtBlur = RenderTexture.GetTemporary(rtW2,rtH_Blur, 0, source.format);
         
 
         material.SetFloat("_Spread", 0.33f);
@@ -85,7 +85,7 @@ public class PostProcessing : MonoBehaviour
         material.SetTexture("_BloomTex", bloomTex);
         Graphics.Blit(rt,rt4,material,2);
 
-        RenderTexture rt5 = RenderTexture.GetTemporary((int)rtW2,(int)rtH_Blur, 0, source.format);
+        RenderTexture rt5 = RenderTexture.GetTemporary(rtW2,rtH_Blur, 0, source.format);
         material.SetTexture("_BloomTex",rt4);
 
         // Curve stuff

@@ -20,8 +20,8 @@ public class SelectionMarker : UnityEngine.MonoBehaviour
         // sharedMaterial changes every renderer using this material, so the offset is reset to 0
         // here.
         this.top.sharedMaterial.SetFloat("_yDepthOffset", 0f);
-        // Each height step is 0.375 units tall, e.g. a height of 4 gives a Y scale of 1.5.
-        this.sides.transform.localScale = new UnityEngine.Vector3(1f, (float) selectionHeight * 0.375f, 1f);
+        // Each height step is pillarHeight tall, e.g. a height of 4 gives a Y scale of 1.5.
+        this.sides.transform.localScale = new UnityEngine.Vector3(1f, selectionHeight * HexPillar.pillarHeight, 1f);
         this.sides.enabled = true;
         this.highlight.gameObject.SetActive(highlightOnly);
         this.top.gameObject.SetActive(!highlightOnly);

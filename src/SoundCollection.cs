@@ -41,18 +41,18 @@ public class SoundCollection : MonoBehaviour
         {
             GameObject go = new GameObject("AudioSource");
             go.transform.parent = transform;
-            AudioSource a = go.AddComponent<AudioSource>();
-            a.outputAudioMixerGroup = audioGroup;
-            a.loop = loop;
-            a.spatialBlend = spatialBlend;
+            AudioSource source = go.AddComponent<AudioSource>();
+            source.outputAudioMixerGroup = audioGroup;
+            source.loop = loop;
+            source.spatialBlend = spatialBlend;
             // A large minimum distance keeps 3D sounds from falling off with distance; only the
             // pan follows position.
-            a.minDistance = 1000;
-            a.dopplerLevel = 0;
-            a.spread = 30;
-            a.playOnAwake = false;
+            source.minDistance = 1000;
+            source.dopplerLevel = 0;
+            source.spread = 30;
+            source.playOnAwake = false;
 
-            audioSourcePool[i] = a;
+            audioSourcePool[i] = source;
         }
         if (clips.Length > 1)
             MathUtils.Shuffle(clips);

@@ -115,10 +115,10 @@ public class StorageManager : MonoBehaviour {
 
                     // Level metadata is kept in step with the merged count, so a count above 0
                     // marks the level complete.
-                    foreach(var d in LevelManager.Instance.metadata.levels) {
-                        if(d.name == key) {
-                            d.complete = value > 0;
-                            d.numMoves = value;
+                    foreach(var metadata in LevelManager.Instance.metadata.levels) {
+                        if(metadata.name == key) {
+                            metadata.complete = value > 0;
+                            metadata.numMoves = value;
                         }
                     }
 

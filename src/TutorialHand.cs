@@ -42,12 +42,12 @@ public class TutorialHand : MonoBehaviour {
                 var pillar = level.interactablePillar;
                 rect.anchoredPosition3D = MathUtils.worldToCanvasSpace(pillar.transform.position);
                 var selectionPos = pillar.transform.position;
-                // selectionHeight is a fraction of pillar height, clamped at zero; e.g. 0.25 of
-                // height 2 gives width 0.5 and lowers the position by 1.5.
-                var useWidth = Mathf.Max(0, selectionHeight * HexPillar.pillarHeight);
-                selectionPos.y -= (HexPillar.pillarHeight - useWidth);
+                // selectionHeight is a fraction of pillar height, clamped at zero; e.g. 0.5 gives a
+                // marker height of 0.1875 and lowers the position by 0.1875.
+                var markerHeight = Mathf.Max(0, selectionHeight * HexPillar.pillarHeight);
+                selectionPos.y -= (HexPillar.pillarHeight - markerHeight);
                 if (isPressing) {
-                    SelectionMarker.Instance.Refresh(selectionPos, useWidth, false, HexPillar.pillarHeight - useWidth, showSelectionSides);
+                    SelectionMarker.Instance.Refresh(selectionPos, markerHeight, false, HexPillar.pillarHeight - markerHeight, showSelectionSides);
                     SelectionMarker.Instance.gameObject.SetActive(true);
                     level.tutorialSelectedPillar = pillar;
                 }
