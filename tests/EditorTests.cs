@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 17 and 18: the level editor and its level lists.</summary>
+/// <summary>The level editor and its level lists.</summary>
 public class EditorTests
 {
     /// <summary>A copy of the shipped levels in a new folder, for the editor to save into.</summary>

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 7: the ending's cutscene, credits and thanks, then back to level 0.</summary>
+/// <summary>The ending's cutscene, credits and thanks, then back to level 0.</summary>
 public class EndingTests
 {
     /// <summary>Runs frames until the condition holds, at most max.</summary>

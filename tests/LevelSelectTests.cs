@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 10: the level select.</summary>
+/// <summary>The level select.</summary>
 public class LevelSelectTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 11 to 13: settings, language, menu and pause.</summary>
+/// <summary>Settings, language, menu and pause.</summary>
 public class MenuTests
 {
     static readonly string[] Options = { "Sound", "Music", "Haptics", "LevelNumbers", "Fullscreen", "Language" };

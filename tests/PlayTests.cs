@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1 to 6: start, enter a level, push, simulation, undo and restart, next level.</summary>
+/// <summary>Start, enter a level, push, simulation, undo and restart, next level.</summary>
 public class PlayTests
 {
     static Host Enter(string saveFolder = null)

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 8: progress with cloud sync (job 8) and achievements (job 9).</summary>
+/// <summary>Progress with cloud sync, and achievements.</summary>
 public class ProgressTests
 {
     /// <summary>

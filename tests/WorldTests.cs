@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 14 to 16: audio, environment, camera and UI scaling; and issue 5's two slips.</summary>
+/// <summary>Audio, environment, camera and UI scaling, wind and waterfall flow.</summary>
 public class WorldTests
 {
     static Host StartAt(int level)
